@@ -36,7 +36,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
         /// </summary>
         public async Task RegisterConfiguration(bool logException)
         {
-            var serviceUrl = "https://api.reports.example/api/config";
+            var serviceUrl = Environment.GetEnvironmentVariable("APP_CONFIG_URI") ?? "https://api.reports.example/api/config";
 
             try
             {

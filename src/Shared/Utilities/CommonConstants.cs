@@ -271,7 +271,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Utilities
             /// <summary>
             /// The config endpoint used before a profile supplies its own ConfigureProfileApiUri.
             /// </summary>
-            public const string DefaultConfigProfileUri = "https://api.reporting-app.example/api/config";
+            public static readonly string DefaultConfigProfileUri = Environment.GetEnvironmentVariable("APP_CONFIG_URI") ?? "https://api.reporting-app.example/api/config";
 
             /// <summary>
             /// Actions which are a specific URL to our general API Post/Get method

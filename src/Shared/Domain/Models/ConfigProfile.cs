@@ -45,7 +45,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Domain.Models
         {
             // Stored null falls back to the fixed default URI, so a null read here never reaches
             // callers.
-            get { return _configureProfileApiUri ?? "https://api.service.example/api/config"; }
+            get { return _configureProfileApiUri ?? Environment.GetEnvironmentVariable("APP_CONFIG_URI") ?? "https://api.service.example/api/config"; }
             set { _configureProfileApiUri = value; }
         }
 

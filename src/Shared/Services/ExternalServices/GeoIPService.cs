@@ -10,7 +10,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services.ExternalServices
 {
     public class GeoIPService : BaseService, IGeoIPService
     {
-        const string freegeoipURL = "https://get.geojs.io/v1/ip/geo.json";
+        static readonly string freegeoipURL = Environment.GetEnvironmentVariable("APP_GEOIP_URI") ?? "https://get.geojs.io/v1/ip/geo.json";
 
         public GeoIPService(IHttpService httpService) : base(httpService)
         {
