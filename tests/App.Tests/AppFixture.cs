@@ -1,0 +1,76 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Android.StandIn;
+using Xunit;
+
+namespace App.Tests;
+
+/// <summary>
+/// One app per test process, as on a phone: a fresh data folder (HOME), the back-end replacement
+/// started on a free local port, the app's addresses pointed at it, then the app started the way the
+/// device program starts it. Tests share it, so they run in one collection.
+/// </summary>
+public sealed class AppFixture : IDisposable
+{
+    readonly Process _server;
+    readonly List<string> _serverLog = new();
+
+    public AppFixture()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "App.slnx")))
+            root = Path.GetDirectoryName(root);
+        var serverDll = Directory.GetFiles(Path.Combine(root, "stubs", "Server", "bin"), "Server.dll", SearchOption.AllDirectories)
+            .OrderByDescending(File.GetLastWriteTimeUtc).First();
+
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var url = $"http://127.0.0.1:{port}";
+
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (var arg in new[] { serverDll, Path.Combine(root, "stubs", "Server", "data.json"), "--urls", url })
+            start.ArgumentList.Add(arg);
+        _server = Process.Start(start);
+        var listening = new TaskCompletionSource();
+        _server.OutputDataReceived += (s, e) =>
+        {
+            if (e.Data == null) return;
+            lock (_serverLog) _serverLog.Add(e.Data);
+            if (e.Data.Contains("Now listening")) listening.TrySetResult();
+        };
+        _server.BeginOutputReadLine();
+        if (!listening.Task.Wait(TimeSpan.FromSeconds(30)))
+            throw new InvalidOperationException("the server replacement did not start");
+
+        var home = Directory.CreateTempSubdirectory("app-home-").FullName;
+        Environment.SetEnvironmentVariable("HOME", home);
+        Environment.SetEnvironmentVariable("APP_CONFIG_URI", url + "/api/config");
+        Environment.SetEnvironmentVariable("APP_GEOIP_URI", url + "/v1/ip/geo.json");
+
+        Phone.Start();
+        Host.Wait();
+    }
+
+    /// <summary>What the server printed so far (one line per request and per action).</summary>
+    public string[] ServerLog { get { lock (_serverLog) return _serverLog.ToArray(); } }
+
+    /// <summary>An operator line on the server's standard input, e.g. a council's response.</summary>
+    public void Operator(string line)
+    {
+        var before = ServerLog.Length;
+        _server.StandardInput.WriteLine(line);
+        SpinWait.SpinUntil(() => ServerLog.Length > before, TimeSpan.FromSeconds(5));
+    }
+
+    public void Dispose()
+    {
+        _server.Kill(true);
+        _server.Dispose();
+    }
+}
+
+[CollectionDefinition("app")]
+public class AppCollection : ICollectionFixture<AppFixture> { }
