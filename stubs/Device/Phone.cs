@@ -12,6 +12,8 @@ public static class Phone
 {
     public static void Start()
     {
+        // On a phone the app's data folder (SpecialFolder.Personal) exists before the app runs.
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
         XNamespace android = "http://schemas.android.com/apk/res/android";
         var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
         var appTypes = Assembly.Load("App").GetTypes();

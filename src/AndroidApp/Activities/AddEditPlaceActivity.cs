@@ -332,6 +332,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Activities
                 placeNameTextInputLayout.Error = ViewModel.PlaceNameError;
                 addressTextInputLayout.Error = ViewModel.AddressTextError;
             });
+            EnableDisableSaveButton(true);
         }
 
         /// <summary>

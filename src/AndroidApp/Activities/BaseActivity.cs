@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using AndroidX.AppCompat.App;
 using Selvavan.Antenno.Mobile.Shared;
-using Selvavan.Antenno.Mobile.Shared.Interfaces.Events;
 using Selvavan.Antenno.Mobile.Shared.Types;
 using System.Collections.Generic;
 

@@ -30,6 +30,8 @@ using Selvavan.Antenno.Mobile.Shared.Interfaces.Services;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Repository;
 using Selvavan.Antenno.Mobile.Shared;
 using AndroidX.LocalBroadcastManager.Content;
+using IntentKeys = Selvavan.Antenno.Mobile.AndroidApp.Helpers.AndroidConstants;
+using ActivityRequestCodes = Selvavan.Antenno.Mobile.AndroidApp.Helpers.AndroidConstants;
 
 namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
 {
@@ -127,7 +129,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                 byte[] issueReportTypesArray = _availableReportTypes.ToByteArray();
                 reportProgressIntent.PutExtra(IntentKeys.AvailableIssueReportTypesBundleKey, issueReportTypesArray);
 
-                Activity.StartActivityForResult(reportProgressIntent, (int)ActivityRequestCodes.ReportProgressRequestCode);
+                Activity.StartActivityForResult(reportProgressIntent, (int)ActivityRequestCodes.AddEditReportRequestCode);
             };
 
             // Reload the report types if necessary
@@ -410,12 +412,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
             if (ViewModel.GetReport(issueReportId).IsDraft)
             {
                 reportItemIntent = new Intent(Activity, typeof(ReportProgressActivity));
-                requestCode = (int)ActivityRequestCodes.ReportProgressRequestCode;
+                requestCode = (int)ActivityRequestCodes.AddEditReportRequestCode;
             }
             else
             {
                 reportItemIntent = new Intent(Activity, typeof(SubmittedReportActivity));
-                requestCode = (int)ActivityRequestCodes.SubmittedReportFromReportsListRequestCode;
+                requestCode = (int)ActivityRequestCodes.SubmittedReportRequestCode;
             }
 
             if (reportItemIntent != null)

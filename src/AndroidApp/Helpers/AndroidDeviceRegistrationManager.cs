@@ -36,7 +36,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
         /// </summary>
         public async Task RegisterConfiguration(bool logException)
         {
-            var serviceUrl = Environment.GetEnvironmentVariable("APP_CONFIG_URI") ?? "https://api.reports.example/api/config";
+            var serviceUrl = System.Environment.GetEnvironmentVariable("APP_CONFIG_URI") ?? "https://api.reports.example/api/config";
 
             try
             {
@@ -51,8 +51,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 var deviceDescription = $"[{Build.Model}][{Build.Fingerprint}]";
 
                 var deviceManager = BootStrapper.Resolve<IDeviceManager>();
-                await deviceManager.RegisterConfigProfile(serviceUrl: serviceUrl, applicationName: applicationName, applicationVersion: applicationVersion, 
-                    releaseVersion: releaseVersion, gcmTokenProfile: gcmToken, deviceDescription: deviceDescription, logException: logException);
+                await deviceManager.RegisterConfigProfile(configProfileUri: serviceUrl, applicationName: applicationName, applicationVersion: applicationVersion, 
+                    mobileOzVersion: releaseVersion, deviceIdentifier: gcmToken, mobileInfo: deviceDescription, logExceptions: logException);
                 // Marked before the token update so a failure sending the token does not undo a
                 // completed profile registration.
                 HaveRegistered = true;
@@ -76,7 +76,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
         {
             // Callers that ask not to log exceptions still get a warning-level entry, so failures
             // are never silent.
-            LogLevel exceptionLogLevel = logExceptions ? LogLevel.Error : LogLevel.Warning;
+            LogLevel exceptionLogLevel = logExceptions ? LogLevel.Error : LogLevel.Warn;
             var _ = Task.Run(async () =>
             {
                 try

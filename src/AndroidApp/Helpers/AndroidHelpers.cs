@@ -18,7 +18,6 @@ using Android.Widget;
 using AndroidX.ExifInterface.Media;
 using AndroidX.Fragment.App;
 using Selvavan.Antenno.Mobile.Shared;
-using Selvavan.Antenno.Mobile.Shared.Exceptions;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
 using Selvavan.Antenno.Mobile.Shared.Utilities;
@@ -90,7 +89,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
         /// Snackbar.Make throws a Java RuntimeException when the view has no suitable parent; it is
         /// logged under the caller's names instead of crashing.
         /// </summary>
-        public static void ShowSnackBar(View view, string text, int duration, string className, string methodName)
+        public static void ShowSnackBar(View view, string text, int duration = Snackbar.LengthLong, string sourceClassName = null, string sourceMethodName = null)
         {
             try
             {
@@ -98,7 +97,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
             }
             catch (Java.Lang.RuntimeException runtimeException)
             {
-                BootStrapper.Resolve<ILoggingManager>().Log(className, "Java.Lang.RuntimeException in " + methodName + ": " + runtimeException.Message, LogLevel.Error);
+                BootStrapper.Resolve<ILoggingManager>().Log(sourceClassName, "Java.Lang.RuntimeException in " + sourceMethodName + ": " + runtimeException.Message, LogLevel.Error);
             }
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using comhub.Shared.Domain.Exceptions;
-using comhub.Shared.Domain.Models;
 using comhub.Shared.Domain.Utilities;
 using Selvavan.Antenno.Mobile.Shared.Domain.Models;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Domain.Models;

@@ -12,7 +12,6 @@ using Selvavan.Antenno.Mobile.Shared.Interfaces.Repository;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Services;
 using Selvavan.Antenno.Mobile.Shared.Managers.Strategy;
 using Selvavan.Antenno.Mobile.Shared.Types;
-using Selvavan.Antenno.Mobile.Shared.Utility;
 using ProviderLogo = Selvavan.Antenno.Mobile.Shared.Domain.Models.ProviderLogo;
 
 namespace Selvavan.Antenno.Mobile.Shared.Managers

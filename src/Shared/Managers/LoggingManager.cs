@@ -168,6 +168,12 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
 
 
 
+        public void Log(string tag, string message, LogLevel logLevel) => Log(tag, message, logLevel, TrackEventType.LogMessage);
+
+        public void Log(string tag, Exception exception, string message) => Log(tag, exception, message, TrackEventType.LogMessage);
+
+        public void Log(string tag, Exception exception) => Log(tag, exception, null, TrackEventType.LogMessage);
+
         public async void LogExceptionWithToast(string userMessage, string tag, Exception exception, string message, TrackEventType trackEventType, Dictionary<string, string> extraDetails = null)
         {
             try

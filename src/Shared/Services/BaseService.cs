@@ -121,7 +121,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                 // Blocking on .Result makes every failure arrive wrapped in an AggregateException,
                 // which is the only exception type the catch below handles. Any other exception
                 // type passes through untouched.
-                var response = _httpService.SendRequest(uri, method, contentType, postData: postData, postDataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: skipServerToken, requestTimeout: requestTimeout).Result;
+                var response = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: skipServerToken, requestTimeout: requestTimeout).Result;
                 // A successful call marks the device online. Only the connection-failure branch
                 // below marks it offline.
                 BootStrapper.Resolve<IDeviceManager>().IsOnline = true;
@@ -190,7 +190,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                                 await RegisterNewConfigProfileAgain();
 
                                 // Now that the ConfigProfile was registered again, try our web request again - this time letting it fail
-                                var retryResult = _httpService.SendRequest(uri, method, contentType, postData: postData, postDataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: 5000).Result;
+                                var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: 5000).Result;
                                 return retryResult;
                             }
                             else if (y.StatusCode == HttpStatusCode.HttpVersionNotSupported) //505
@@ -209,7 +209,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
 
                                 await RegisterNewConfigProfileAgain();
 
-                                var retryResult = _httpService.SendRequest(uri, method, contentType, postData: postData, postDataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: 5000).Result;
+                                var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: 5000).Result;
                                 return retryResult;
                             }
                             // Any other HTTP error status leaves this exception alone and moves on

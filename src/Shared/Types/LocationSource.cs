@@ -10,5 +10,6 @@ public enum LocationSource
     Photo,
     DeviceLocation,
     EnteredAddress,
-    SelectedOnMap
+    SelectedOnMap,
+    None
 }

@@ -8,5 +8,6 @@ public enum NotificationActionType
     ListAllNotifications,
     ShowNotificationDetail,
     SystemNotificationPostBehaviour,
-    ShowResponseDetail
+    ShowResponseDetail,
+    None
 }

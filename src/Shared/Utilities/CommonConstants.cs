@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using comhub.Shared.Domain.Utilities;
-using Selvavan.Antenno.Mobile.Shared.Domain.Utilities;
-using Selvavan.Antenno.Mobile.Shared.Domain.Validators;
-using Selvavan.Antenno.Mobile.Shared.Strategy.ApiRequestStrategy;
 using Selvavan.Antenno.Mobile.Shared.Types;
 using Newtonsoft.Json.Linq;
 using Selvavan.Antenno.Mobile.Shared.Utilities;

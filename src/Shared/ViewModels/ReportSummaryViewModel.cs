@@ -1,8 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Domain.Models;
+using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
+using Selvavan.Antenno.Mobile.Shared.Interfaces.Repository;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
+using Selvavan.Antenno.Mobile.Shared.Utilities;
 using System;
+using System.Threading.Tasks;
 
 namespace Selvavan.Antenno.Mobile.Shared.ViewModels
 {
@@ -61,6 +65,32 @@ namespace Selvavan.Antenno.Mobile.Shared.ViewModels
         public void CancelAddEditReport(Action<string> onCancelAction)
         {
             onCancelAction.Invoke(null);
+        }
+
+        /// <summary>
+        /// Raises OnViewModelErrorsChanged when the report lacks its type, location or details.
+        /// </summary>
+        public void ValidateReport()
+        {
+            if (_issueReport.IssueReportTypeId == 0 || !_issueReport.IsLocationDataValid || !_issueReport.IsReportDetailsDataValid)
+                OnViewModelErrorsChanged?.Invoke(this, null);
+        }
+
+        /// <summary>
+        /// Stores the report as it is, waiting for the save to finish before calling back.
+        /// </summary>
+        public void SaveReport(Action<string> onSuccessAction, Action<string> onFailAction)
+        {
+            try
+            {
+                Task.Run(() => BootStrapper.Resolve<IAntennoRepository>().InsertOrUpdateReport(_issueReport)).Wait();
+                onSuccessAction?.Invoke(CommonConstants.Messages.SuccessAction_DraftReportSaved);
+            }
+            catch (Exception e)
+            {
+                BootStrapper.Resolve<ILoggingManager>().Log(nameof(ReportSummaryViewModel), e, "Exception in SaveReport");
+                onFailAction?.Invoke(CommonConstants.Messages.FailAction_CouldNotSaveChanges);
+            }
         }
     }
 }

@@ -225,7 +225,7 @@ namespace Android.App
         internal void SelectMenuItem(string idName)
         {
             var item = idName == "home" ? new MenuItem(Android.Resource.Id.Home, "up") : Menu?.Find(idName)
-                ?? throw new ArgumentException($"No menu item '{idName}'");
+                ?? throw new Refused($"No menu item '{idName}'");
             if (!item.IsEnabled)
             {
                 Host.Print($"(menu item {idName} is disabled)");
@@ -345,7 +345,7 @@ namespace Android.App
         {
             var count = Spec.Adapter?.Count ?? 0;
             if (n < 0 || n >= count)
-                throw new ArgumentException($"The dialog has {count} items");
+                throw new Refused($"The dialog has {count} items");
             // A row with its own click listener takes the tap (as a clickable row does on Android);
             // otherwise the list's handler gets it and the dialog closes.
             var row = ContentView.GetChildAt(n).Walk(null).Select(p => p.View).FirstOrDefault(v => v.HasOnClickListeners);
@@ -559,7 +559,7 @@ namespace Android.App
         {
             var list = GetActiveNotifications();
             if (n < 0 || n >= list.Length)
-                throw new ArgumentException($"There are {list.Length} notifications");
+                throw new Refused($"There are {list.Length} notifications");
             var opened = list[n];
             if (opened.Notification.AutoCancel)
                 Cancel(opened.Tag, opened.Id);

@@ -236,7 +236,7 @@ namespace Android.StandIn
             Ui.Run(() =>
             {
                 if (pendingExternal is not var (caller, requestCode, _))
-                    throw new InvalidOperationException("No activity waits on another app");
+                    throw new Refused("No activity waits on another app");
                 pendingExternal = null;
                 caller.PerformActivityResult(requestCode, result, data);
                 caller.PerformResume();
@@ -317,17 +317,17 @@ namespace Android.StandIn
         // Finds a view on screen by its id name ("@+id/NAME"), within list row ROW when given.
         static View Find(string idName, int? row)
         {
-            var root = Root() ?? throw new InvalidOperationException("Nothing is on screen");
+            var root = Root() ?? throw new Refused("Nothing is on screen");
             var matches = root.Walk(null).Where(p => p.View.IdName == idName).ToList();
             if (matches.Count == 0)
-                throw new ArgumentException($"No view '{idName}' is on screen");
+                throw new Refused($"No view '{idName}' is on screen");
             if (row == null)
                 return matches[0].View;
             var list = matches.FirstOrDefault(m => m.View is AndroidX.RecyclerView.Widget.RecyclerView || m.View is AndroidX.ViewPager.Widget.ViewPager
                 || m.View is Google.Android.Material.Tabs.TabLayout || m.View is AutoCompleteTextView);
             if (list.View != null)
                 return list.View;
-            return matches.FirstOrDefault(m => m.Row == row).View ?? throw new ArgumentException($"No view '{idName}' in row {row}");
+            return matches.FirstOrDefault(m => m.Row == row).View ?? throw new Refused($"No view '{idName}' in row {row}");
         }
 
         // Taps a view (or row ROW of a list, page ROW of a pager, item ROW of a drop-down); "positive",
@@ -346,7 +346,7 @@ namespace Android.StandIn
                 case AndroidX.RecyclerView.Widget.RecyclerView list when row != null:
                     var rows = list.Rows;
                     if (row < 0 || row >= rows.Count)
-                        throw new ArgumentException($"'{idName}' has {rows.Count} rows");
+                        throw new Refused($"'{idName}' has {rows.Count} rows");
                     Click(rows[row.Value]);
                     break;
                 case AndroidX.ViewPager.Widget.ViewPager pager when row != null:
@@ -379,7 +379,7 @@ namespace Android.StandIn
         internal static void Type(string idName, string text, bool done = false) => Ui.Run(() =>
         {
             if (Find(idName, null) is not TextView field)
-                throw new ArgumentException($"'{idName}' takes no text");
+                throw new Refused($"'{idName}' takes no text");
             if (!field.Enabled)
             {
                 Print($"({idName} is disabled)");
@@ -400,13 +400,13 @@ namespace Android.StandIn
             else if (Dropdown != null && Dropdown.DropdownShown)
                 Dropdown.Choose(n);
             else
-                throw new InvalidOperationException("No dialog or drop-down is showing");
+                throw new Refused("No dialog or drop-down is showing");
         });
 
         // Selects an options-menu item of the current activity by id name ("home" is the up button).
         internal static void Menu(string idName) => Ui.Run(() =>
         {
-            var activity = CurrentActivity ?? throw new InvalidOperationException("No activity");
+            var activity = CurrentActivity ?? throw new Refused("No activity");
             activity.SelectMenuItem(idName);
         });
 

@@ -1,4 +1,4 @@
-// Stand-in for Google.Android.Material (Xamarin.Google.Android.Material): the floating action button,
+// Stand-in for Google.Android.Material (Xamarin.Google.Android.Material): the floating action button, tabs,
 // text input layout (keeps hint and error) and snackbar (printed).
 using System;
 using System.Linq;

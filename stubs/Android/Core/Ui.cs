@@ -6,6 +6,13 @@ using System.Threading;
 
 namespace Android.StandIn
 {
+    // A device request the screen can't honour (no such view, item, dialog...): thrown to the caller
+    // of the host's control methods, not counted as an app crash.
+    internal sealed class Refused : Exception
+    {
+        internal Refused(string message) : base(message) { }
+    }
+
     internal static class Ui
     {
         static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
@@ -42,8 +49,11 @@ namespace Android.StandIn
                 return;
             }
             using var done = new ManualResetEventSlim();
-            Post(() => { try { Guard(action); } finally { done.Set(); } });
+            Refused refused = null;
+            Post(() => { try { Guard(action); } catch (Refused e) { refused = e; } finally { done.Set(); } });
             done.Wait();
+            if (refused != null)
+                throw new Refused(refused.Message);
         }
 
         internal static T Get<T>(Func<T> func)
@@ -58,7 +68,7 @@ namespace Android.StandIn
             SynchronizationContext.SetSynchronizationContext(new Context());
             foreach (var action in queue.GetConsumingEnumerable())
             {
-                Guard(action);
+                try { Guard(action); } catch (Refused e) { Host.Print("(" + e.Message + ")"); }
                 Interlocked.Exchange(ref lastDone, DateTime.UtcNow.Ticks);
                 Interlocked.Decrement(ref pending);
             }
@@ -69,6 +79,10 @@ namespace Android.StandIn
             try
             {
                 action();
+            }
+            catch (Refused)
+            {
+                throw;
             }
             catch (Exception e)
             {

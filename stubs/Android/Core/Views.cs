@@ -75,7 +75,9 @@ namespace Android.Views
             remove => click -= value;
         }
 
+#pragma warning disable CS0067 // kept for subscribers; the stand-in has no touches
         public event EventHandler<TouchEventArgs> Touch;
+#pragma warning restore CS0067
 
         public T FindViewById<T>(int id) where T : View
         {

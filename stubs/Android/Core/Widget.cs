@@ -412,7 +412,7 @@ namespace Android.Widget
         internal void Choose(int n)
         {
             if (!DropdownShown || adapter == null || n < 0 || n >= adapter.Count)
-                throw new ArgumentException($"The drop-down of {IdName} has no item {n}");
+                throw new Refused($"The drop-down of {IdName} has no item {n}");
             var view = adapter.GetView(n, null, null);
             Text = adapter.GetItem(n)?.ToString();
             DismissDropDown();

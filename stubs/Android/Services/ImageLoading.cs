@@ -103,9 +103,8 @@ namespace FFImageLoading.Views
 {
     public class ImageViewAsync : Android.Widget.ImageView
     {
-        public ImageViewAsync(Android.Content.Context context) : base(context) { }
-
-        public ImageViewAsync(Android.Content.Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
+        // Made by the layout inflater.
+        internal ImageViewAsync(Android.Content.Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 

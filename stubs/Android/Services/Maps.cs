@@ -186,6 +186,8 @@ namespace Android.Gms.Maps
         GoogleMap map;
         CameraPosition camera;
 
+        SupportMapFragment() { }
+
         public static SupportMapFragment NewInstance(GoogleMapOptions options) =>
             new SupportMapFragment { camera = options?.Camera };
 

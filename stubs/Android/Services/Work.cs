@@ -101,15 +101,11 @@ namespace AndroidX.Work
 
     public class ExistingWorkPolicy : Java.Lang.Object
     {
-        readonly string name;
+        ExistingWorkPolicy() { }
 
-        ExistingWorkPolicy(string name) { this.name = name; }
-
-        public static ExistingWorkPolicy Append { get; } = new ExistingWorkPolicy("APPEND");
-        public static ExistingWorkPolicy Keep { get; } = new ExistingWorkPolicy("KEEP");
-        public static ExistingWorkPolicy Replace { get; } = new ExistingWorkPolicy("REPLACE");
-
-        public override string ToString() => name;
+        public static ExistingWorkPolicy Append { get; } = new ExistingWorkPolicy();
+        public static ExistingWorkPolicy Keep { get; } = new ExistingWorkPolicy();
+        public static ExistingWorkPolicy Replace { get; } = new ExistingWorkPolicy();
     }
 
     public class WorkerParameters : Java.Lang.Object

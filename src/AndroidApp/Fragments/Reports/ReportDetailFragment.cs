@@ -275,7 +275,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                             {
                                 // Passed false and the address view; the helper is expected to
                                 // fill the view model's address and the view.
-                                await AndroidHelpers.ReverseGeocodeCoords(Activity, _reportDetailAddressTextView, false, ViewModel);
+                                AndroidHelpers.ReverseGeocodeCoords(Activity, _reportDetailAddressTextView, false, ViewModel);
                             }
                             catch (Exception e)
                             {

@@ -19,7 +19,6 @@ using AndroidX.ExifInterface.Media;
 using Selvavan.Antenno.Mobile.AndroidApp.Activities;
 using Selvavan.Antenno.Mobile.AndroidApp.Adapters;
 using Selvavan.Antenno.Mobile.AndroidApp.Helpers;
-using Selvavan.Antenno.Mobile.AndroidApp.Widgets;
 using Selvavan.Antenno.Mobile.Shared;
 using Selvavan.Antenno.Mobile.Shared.Domain.Models;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Domain.Models;

@@ -14,7 +14,6 @@ using Google.Android.Material.Snackbar;
 using Android.Graphics;
 using Selvavan.Antenno.Mobile.AndroidApp.Helpers;
 using Selvavan.Antenno.Mobile.Shared.BusinessRules;
-using Selvavan.Antenno.Mobile.Shared.Events;
 using Selvavan.Antenno.Mobile.Shared.Helpers;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Domain.Models;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;

@@ -24,7 +24,6 @@ using Selvavan.Antenno.Mobile.Shared.Interfaces.Domain.Models;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
 using Selvavan.Antenno.Mobile.Shared.Types;
 using Selvavan.Antenno.Mobile.Shared.Utilities;
-using Selvavan.Antenno.Mobile.Shared.Webservices;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using AndroidX.AppCompat.App;

@@ -11,6 +11,9 @@ namespace Selvavan.Antenno.Mobile.Shared.Interfaces.Managers
         /// </summary>
         void Log(string tag, string message, LogLevel logLevel, TrackEventType trackEventType, Dictionary<string, string> extraDetails = null);
         void Log(string tag, Exception exception, string message, TrackEventType trackEventType, Dictionary<string, string> extraDetails = null);
+        void Log(string tag, string message, LogLevel logLevel);
+        void Log(string tag, Exception exception, string message);
+        void Log(string tag, Exception exception);
         /// <summary>
         /// Shows userMessage to the user and logs the exception and message separately.
         /// </summary>

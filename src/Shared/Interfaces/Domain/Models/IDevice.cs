@@ -1,5 +1,4 @@
 using System;
-using comhub.Shared.Interfaces.Utilities;
 using Selvavan.Antenno.Mobile.Shared.Types;
 using Selvavan.Antenno.Mobile.Shared.Utilities;
 using Newtonsoft.Json;
