@@ -39,7 +39,7 @@ public sealed class AppFixture : IDisposable
         {
             if (e.Data == null) return;
             lock (_serverLog) _serverLog.Add(e.Data);
-            if (e.Data.Contains("Now listening")) listening.TrySetResult();
+            if (e.Data.Contains("listening on")) listening.TrySetResult();
         };
         _server.BeginOutputReadLine();
         if (!listening.Task.Wait(TimeSpan.FromSeconds(30)))

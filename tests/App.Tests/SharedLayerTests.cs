@@ -1,0 +1,62 @@
+using Selvavan.Antenno.Mobile.Shared;
+using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
+using Selvavan.Antenno.Mobile.Shared.Interfaces.Repository;
+using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
+using Xunit;
+
+namespace App.Tests;
+
+/// <summary>The shared layer's jobs, through BootStrapper, against the server replacement.</summary>
+[Collection("app")]
+public class SharedLayerTests
+{
+    readonly AppFixture _app;
+
+    public SharedLayerTests(AppFixture app) => _app = app;
+
+    static async Task<long> AddPlace(string name, string address, double lat, double lng)
+    {
+        var viewModel = BootStrapper.Resolve<IAddEditPlaceViewModel>();
+        await viewModel.LoadViewModelData(0);
+        viewModel.PopulatePlaceName(name);
+        viewModel.PopulateAddressDetail(address, lat, lng, "test-" + name);
+        string result = null;
+        viewModel.SavePlace(ok => result = ok, fail => result = fail);
+        Assert.Equal("New place added", result);
+        var places = await BootStrapper.Resolve<IAntennoRepository>().GetAllPlaces();
+        return places.Single(p => p.PlaceName == name).PlaceId;
+    }
+
+    [Fact]
+    public void Start_up_registers_the_device_with_its_messaging_token()
+    {
+        var deviceManager = BootStrapper.Resolve<IDeviceManager>();
+        Assert.NotEqual(0, deviceManager.CurrentConfigProfile.ConfigProfileId);
+        Assert.False(string.IsNullOrEmpty(deviceManager.CurrentDevice.GcmToken));
+        Assert.Contains(_app.ServerLog, line => line.StartsWith("token: ") && line.EndsWith(deviceManager.CurrentDevice.GcmToken));
+    }
+
+    [Fact]
+    public async Task An_added_place_gets_the_servers_id_and_is_kept_on_the_phone()
+    {
+        var placeId = await AddPlace("Shed", "9 Clocktower Square, Tussock Plains 7500, New Zealand", -43.4091, 172.1840);
+        Assert.NotEqual(0, placeId);
+        Assert.Contains(_app.ServerLog, line => line.Contains("POST /api/profile/") && line.Contains("/places -> 200"));
+    }
+
+    [Fact]
+    public async Task Posts_for_a_new_place_are_fetched_once()
+    {
+        await AddPlace("Farm", "34 Fern Gully Road, Tussock Plains 7500, New Zealand", -43.3870, 172.2193);
+        var contentItems = BootStrapper.Resolve<IContentItemManager>();
+        var profileId = BootStrapper.Resolve<IDeviceManager>().CurrentConfigProfile.ConfigProfileId;
+
+        var first = await contentItems.GetAndSaveUndeliveredContentItemsByProfileId(profileId);
+        var again = await contentItems.GetAndSaveUndeliveredContentItemsByProfileId(profileId);
+
+        Assert.NotEmpty(first);
+        Assert.Empty(again);
+        var kept = await BootStrapper.Resolve<IAntennoRepository>().GetAllContentItems();
+        Assert.All(first, item => Assert.Contains(kept, k => k.ContentItemId == item.ContentItemId));
+    }
+}
