@@ -51,6 +51,9 @@ public sealed class AppFixture : IDisposable
         Environment.SetEnvironmentVariable("APP_GEOIP_URI", url + "/v1/ip/geo.json");
 
         Phone.Start();
+        // Registration runs on its own thread; it ends with the messaging token sent to the server.
+        if (!SpinWait.SpinUntil(() => ServerLog.Any(line => line.StartsWith("PUT /api/config/notificationToken")), TimeSpan.FromSeconds(30)))
+            throw new InvalidOperationException("the app did not register with the server replacement");
         Host.Wait();
     }
 

@@ -2,6 +2,10 @@ using Selvavan.Antenno.Mobile.Shared;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Repository;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
+using Selvavan.Antenno.Mobile.Shared.Types;
+using Selvavan.Antenno.Mobile.Shared.ViewModels;
+using AndroidX.Work;
+using Selvavan.Antenno.Mobile.AndroidApp.Workers;
 using Xunit;
 
 namespace App.Tests;
@@ -58,5 +62,39 @@ public class SharedLayerTests
         Assert.Empty(again);
         var kept = await BootStrapper.Resolve<IAntennoRepository>().GetAllContentItems();
         Assert.All(first, item => Assert.Contains(kept, k => k.ContentItemId == item.ContentItemId));
+    }
+
+    [Fact]
+    public async Task A_draft_report_is_sent_and_its_photo_uploaded_by_the_worker()
+    {
+        await AddPlace("Paddock", "150 Main Street, Tussock Plains 7500, New Zealand", -43.4165, 172.2262);
+        var photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
+        using (var bitmap = new SkiaSharp.SKBitmap(40, 30))
+            File.WriteAllBytes(photo, bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 90).ToArray());
+
+        var report = BootStrapper.Resolve<IReportViewModel>();
+        await report.LoadViewModelData(null);
+        report.IssueReportTypes = await BootStrapper.Resolve<IIssueReportManager>().GetAndSaveIssueReportTypes();
+        var type = report.IssueReportTypes.First(t => t.ReportType == "Stock on road");
+        report.PopulateIssueReportType(type.ReportTypeCategory, type.ReportType);
+        report.PopulatePhotos(new List<ReportPhotoViewModel> { new ReportPhotoViewModel { ImageURL = "file://" + photo } });
+        report.PopulateLocationDetail("150 Main Street, Tussock Plains 7500, New Zealand", -43.4165, 172.2262, -43.4165, 172.2262, 0, LocationSource.SelectedOnMap);
+        report.PopulateDetail("Sheep loose on the road", "Ann", "021 555 0101", "ann@example.org");
+        Assert.True(await report.Save());
+
+        var id = report.IssueReport.IssueReportId;
+        await report.LoadViewModelData(id);
+        Assert.True(report.IssueReport.IsDraft);
+        Assert.True(await report.InitialSubmit());
+        Assert.NotEqual(0, report.IssueReport.ServerId);
+
+        var work = new OneTimeWorkRequest.Builder(typeof(UploadIssueReportListenableWorker))
+            .SetInputData(new Data.Builder().PutString("LocalIssueReportId", id).Build()).Build();
+        WorkManager.GetInstance(Android.App.Application.Context).BeginUniqueWork(UploadIssueReportListenableWorker.TAG + id, ExistingWorkPolicy.Keep, work).Enqueue();
+        Android.StandIn.Host.Wait();
+
+        var code = report.IssueReport.AntennoReportCode;
+        Assert.Contains(_app.ServerLog, line => line.StartsWith($"photo: {code} "));
+        Assert.Contains(_app.ServerLog, line => line.StartsWith($"report: {code} complete with 1 photo(s)"));
     }
 }

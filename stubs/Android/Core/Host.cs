@@ -179,7 +179,8 @@ namespace Android.StandIn
                 return;
             }
             var top = CurrentActivity;
-            if (intent.Flags.HasFlag(ActivityFlags.ClearTask))
+            // As on Android, ClearTask acts only together with NewTask.
+            if (intent.Flags.HasFlag(ActivityFlags.ClearTask | ActivityFlags.NewTask))
             {
                 foreach (var old in Enumerable.Reverse(Stack.ToList()))
                     Remove(old, false);
