@@ -1,0 +1,35 @@
+using Android.StandIn;
+using Selvavan.Antenno.Mobile.Shared;
+using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
+using Xunit;
+
+namespace App.Tests;
+
+/// <summary>The start as the device program does it: the landing screen, its tabs and the More tab.</summary>
+[Collection("app")]
+public class StartUpTests
+{
+    public StartUpTests(AppFixture app) { }
+
+    static string Show(string tab)
+    {
+        Host.Tap(tab);
+        Host.Wait();
+        return Host.Screen();
+    }
+
+    [Fact]
+    public void The_landing_screen_opens_each_tab_and_the_more_tab_shows_the_support_code()
+    {
+        Assert.Equal("LandingActivity", Host.Stack[0].GetType().Name);
+        Assert.Contains("contentItemsRecyclerView", Show("postsTabButton"));
+        Assert.Contains("placesRecyclerView", Show("placesTabButton"));
+        Assert.Contains("reportsRecyclerView", Show("reportsTabButton"));
+
+        var supportCode = BootStrapper.Resolve<IDeviceManager>().CurrentConfigProfile.SupportCode;
+        Assert.Contains($"txtSupportCode TextView \"{supportCode}\"", Show("moreTabButton"));
+        Host.Tap("btnCopySupportCode");
+        Host.Wait();
+        Assert.Contains("clipboard: " + supportCode, Host.Messages);
+    }
+}
