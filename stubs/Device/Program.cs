@@ -2,7 +2,8 @@
 // the manifest names, runs its OnCreate and starts the launcher activity (Host.Start, which also
 // fires the process resume), then reads typed lines, each acting on the host stand-in:
 //   screen | tap ID [ROW] | type ID TEXT | pick N | menu ID | back | location LAT LNG |
-//   mapclick LAT LNG | photo FILE | push KEY=VALUE... | token | notifications | open N | wait | quit
+//   mapclick LAT LNG | photo FILE | push KEY=VALUE... [title=T] [body=B] (_ for a space) | push deleted |
+//   token | notifications | open N | wait | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -33,7 +34,13 @@ while ((line = Console.ReadLine()) != null)
             case "location": Host.SetLocation(Number(words[1]), Number(words[2])); break;
             case "mapclick": Host.MapClick(Number(words[1]), Number(words[2])); break;
             case "photo": Host.Photo(words[1]); break;
-            case "push": Host.Push(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "")); break;
+            case "push" when words.Length == 2 && words[1] == "deleted": Host.DeletedMessages(); break;
+            case "push":
+                var data = words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1].Replace('_', ' ') : "");
+                data.Remove("title", out var title);
+                data.Remove("body", out var body);
+                Host.Push(data, title, body);
+                break;
             case "token": Host.NewToken(); break;
             case "notifications": Console.Write(Host.Notifications()); break;
             case "open": Host.Open(int.Parse(words[1])); break;

@@ -5,7 +5,6 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using AndroidX.AppCompat.App;
 using FFImageLoading;
 using FFImageLoading.Views;
 using Selvavan.Antenno.Mobile.AndroidApp.Adapters;

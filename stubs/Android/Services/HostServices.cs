@@ -35,6 +35,13 @@ namespace Android.StandIn
             Worker(() => service.OnMessageReceived(message));
         }
 
+        // Firebase's word that pushes were dropped before they reached the device.
+        internal static void DeletedMessages()
+        {
+            var service = MessagingService();
+            Worker(service.OnDeletedMessages);
+        }
+
         // Makes a new messaging token, keeps it, and tells the app's messaging service.
         internal static void NewToken()
         {
