@@ -60,6 +60,11 @@ public sealed class AppFixture : IDisposable
     /// <summary>What the server printed so far (one line per request and per action).</summary>
     public string[] ServerLog { get { lock (_serverLog) return _serverLog.ToArray(); } }
 
+    /// <summary>Waits until the server logs a line holding TEXT after line MARK.</summary>
+    public void ServerSaid(int mark, string text) =>
+        Assert.True(SpinWait.SpinUntil(() => ServerLog.Skip(mark).Any(l => l.Contains(text)), TimeSpan.FromSeconds(10)),
+            $"the server did not log \"{text}\":\n{string.Join("\n", ServerLog.Skip(mark))}");
+
     /// <summary>An operator line on the server's standard input, e.g. a council's response.</summary>
     public void Operator(string line)
     {

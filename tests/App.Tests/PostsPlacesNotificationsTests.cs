@@ -6,6 +6,7 @@ using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
 using Selvavan.Antenno.Mobile.Shared.Types;
 using Xunit;
+using static App.Tests.Steps;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
@@ -34,7 +35,7 @@ public class PostsPlacesNotificationsTests
 
         var mark = app.ServerLog.Length;
         Do(() => Host.Push(new Dictionary<string, string> { ["message"] = "NewNotificationAvailable" }));
-        ServerSaid(mark, $"posts: 3 delivered to profile {Profile}");
+        app.ServerSaid(mark, $"posts: 3 delivered to profile {Profile}");
         OpenNotification("You have 3 new posts.");
 
         var screen = Host.Screen();
@@ -52,7 +53,7 @@ public class PostsPlacesNotificationsTests
         var mark = app.ServerLog.Length;
         Do(() => Host.Push(new Dictionary<string, string> { ["message"] = "NewNotificationAvailableSystem", ["ContentItemId"] = "101" },
             "Harbourside City Council", "Main Road closes on Monday"));
-        ServerSaid(mark, $"GET /api/profile/{Profile}/contentitems/undelivered");
+        app.ServerSaid(mark, $"GET /api/profile/{Profile}/contentitems/undelivered");
         OpenNotification("Main Road closes on Monday");
         Assert.Contains("contentItemDetailTitle TextView \"Main Road resurfacing\"", Host.Screen());
     }
@@ -63,7 +64,7 @@ public class PostsPlacesNotificationsTests
         // The posts of the place are fetched already: nothing new, so nothing to notify.
         var mark = app.ServerLog.Length;
         Host.DeletedMessages();
-        ServerSaid(mark, $"posts: 0 delivered to profile {Profile}");
+        app.ServerSaid(mark, $"posts: 0 delivered to profile {Profile}");
         Assert.DoesNotContain("post:", Host.Notifications());
     }
 
@@ -78,34 +79,34 @@ public class PostsPlacesNotificationsTests
         var mark = app.ServerLog.Length;
         Do(() => Host.Tap("contentItemsRecyclerView", Row(Host.Screen(), "Main Road resurfacing")));
         Assert.StartsWith("activity ContentItemDetailActivity \"Roads & Transport\"", Host.Screen());
-        ServerSaid(mark, "VIEW ContentItem 101");
+        app.ServerSaid(mark, "VIEW ContentItem 101");
         Assert.DoesNotContain("Resurfacing starts on Monday", Host.Notifications());
 
         Do(() => Host.Tap("contentItemDetailThankButton"));
-        ServerSaid(mark, $"thank: profile {Profile} post 101");
+        app.ServerSaid(mark, $"thank: profile {Profile} post 101");
         Do(() => Host.Tap("contentItemDetailUnthankButton"));
-        ServerSaid(mark, $"unthank: profile {Profile} post 101");
+        app.ServerSaid(mark, $"unthank: profile {Profile} post 101");
         Do(() => Host.Tap("contentItemDetailShareButton"));
-        ServerSaid(mark, $"share: profile {Profile} post 101");
+        app.ServerSaid(mark, $"share: profile {Profile} post 101");
         Assert.True(Printed("action.SEND") && Printed("android.intent.extra.TEXT=https://harbourside.example/news/101"));
 
         // Not at this post's place, from the post's screen.
         Do(() => Host.Tap("contentItemDetailOptOutButton"));
         Do(() => Host.Pick(0));
-        ServerSaid(mark, "topic 11 (post 101)");
-        ServerSaid(mark, "TOPIC_OPT_OUT_DETAIL_PLACE ContentItem 101");
+        app.ServerSaid(mark, "topic 11 (post 101)");
+        app.ServerSaid(mark, "TOPIC_OPT_OUT_DETAIL_PLACE ContentItem 101");
 
         // Nowhere, from the list.
         var screen = Host.Screen();
         Assert.DoesNotContain("Main Road resurfacing", screen);
         Do(() => Host.Tap("opt_out_button", Row(screen, "Summer concert in the park")));
         Do(() => Host.Pick(1));
-        ServerSaid(mark, $"exclude: profile {Profile} topic 12 (post 102)");
-        ServerSaid(mark, "TOPIC_OPT_OUT_LIST_PROFILE ContentItem 102");
+        app.ServerSaid(mark, $"exclude: profile {Profile} topic 12 (post 102)");
+        app.ServerSaid(mark, "TOPIC_OPT_OUT_LIST_PROFILE ContentItem 102");
 
         Do(() => Host.Tap("contentItemsRecyclerView", Row(Host.Screen(), "Water main flushing")));
         Do(() => Host.Tap("contentItemDetailDeleteButton"));
-        ServerSaid(mark, "DELETE ContentItem 103");
+        app.ServerSaid(mark, "DELETE ContentItem 103");
         Assert.True(Printed("snackbar: Post deleted"));
         Assert.DoesNotContain("Water main flushing", Host.Screen());
     }
@@ -125,7 +126,7 @@ public class PostsPlacesNotificationsTests
 
         var mark = app.ServerLog.Length;
         app.Operator($"respond {code} Pothole filled | Our crew filled the pothole today.");
-        ServerSaid(mark, $"to report {code}");
+        app.ServerSaid(mark, $"to report {code}");
         var responseId = Regex.Match(app.ServerLog.Skip(mark).First(l => l.Contains($"to report {code}")), @"response (\d+)").Groups[1].Value;
         Landing("postsTabButton");
         Do(() => Host.Push(new Dictionary<string, string>
@@ -135,7 +136,7 @@ public class PostsPlacesNotificationsTests
             ["ResponseTimeProviderTZ"] = DateTime.Now.ToString("s"), ["ResponseTitle"] = "Pothole filled",
             ["ResponseAlertMessage"] = "Your pothole report has a response", ["ResponseMessage"] = "Our crew filled the pothole today.",
         }));
-        ServerSaid(mark, "issueReportsResponse/received");
+        app.ServerSaid(mark, "issueReportsResponse/received");
         OpenNotification("Your pothole report has a response");
         Assert.StartsWith("activity SubmittedReportActivity", Host.Screen());
     }
@@ -146,7 +147,7 @@ public class PostsPlacesNotificationsTests
         var mark = app.ServerLog.Length;
         Do(() => Host.NewToken());
         var token = BootStrapper.Resolve<IDeviceManager>().CurrentDevice.GcmToken;
-        ServerSaid(mark, $"messaging token {token}");
+        app.ServerSaid(mark, $"messaging token {token}");
     }
 
     [Fact]
@@ -168,54 +169,31 @@ public class PostsPlacesNotificationsTests
         Do(() => Host.Type("addressAutoCompleteText", "Ridge Road"));
         Do(() => Host.Pick(0));
         TapSave();
-        ServerSaid(mark, "added place");
+        app.ServerSaid(mark, "added place");
         Assert.True(Printed("snackbar: New place added"));
 
         Do(() => Host.Tap("placesRecyclerView", Row(Host.Screen(), "\"CABIN\"")));
         Assert.StartsWith("activity AddEditPlaceActivity \"Edit place\"", Host.Screen());
         Do(() => Host.Type("placeNameEditText", "Lodge"));
         TapSave();
-        ServerSaid(mark, "to 'Lodge'");
+        app.ServerSaid(mark, "to 'Lodge'");
 
         screen = Host.Screen();
         Assert.StartsWith("activity LandingActivity \"Places\"", screen);
         Do(() => Host.Tap("delete_button", Row(screen, "\"LODGE\"")));
         Assert.Contains("dialog \"Delete 'Lodge'?\"", Host.Screen());
         Do(() => Host.Tap("positive"));
-        ServerSaid(mark, "deleted place");
+        app.ServerSaid(mark, "deleted place");
         Assert.DoesNotContain("LODGE", Host.Screen());
     }
 
     // ---- as a user ----
-
-    static void Do(Action action)
-    {
-        action();
-        Assert.True(Host.Wait(), "the app did not settle");
-    }
 
     // The place screen drops a save within half a second of the last one, as a double tap.
     static void TapSave()
     {
         Thread.Sleep(600);
         Do(() => Host.Menu("menu_action_save_place"));
-    }
-
-    // Back to the landing screen, then onto a tab.
-    static void Landing(string tabButton)
-    {
-        for (var i = 0; i < 10 && !Host.Screen().StartsWith("activity LandingActivity"); i++)
-            Do(Host.Back);
-        Do(() => Host.Tap(tabButton));
-    }
-
-    // The list row whose text holds TEXT.
-    static int Row(string screen, string text)
-    {
-        var rows = Regex.Split(screen, @"\n\s*row \d+:").Skip(1).ToList();
-        var row = rows.FindIndex(r => r.Contains(text));
-        Assert.True(row >= 0, $"no row shows {text}:\n{screen}");
-        return row;
     }
 
     static void OpenNotification(string text)
@@ -225,30 +203,6 @@ public class PostsPlacesNotificationsTests
         Do(() => Host.Open(int.Parse(line.Split(':')[0])));
     }
 
-    static async Task AddPlace(string name, string address, double lat, double lng)
-    {
-        var place = BootStrapper.Resolve<IAddEditPlaceViewModel>();
-        await place.LoadViewModelData(0);
-        place.PopulatePlaceName(name);
-        place.PopulateAddressDetail(address, lat, lng, "test-" + name);
-        string saved = null;
-        place.SavePlace(message => saved = message, message => saved = message);
-        Assert.Equal("New place added", saved);
-    }
-
-    // Whether the stand-in printed a line holding TEXT (toasts, snackbars, intents to other apps).
-    static bool Printed(string text)
-    {
-        while (true)
-        {
-            try { return Host.Messages.ToArray().Any(m => m.Contains(text)); }
-            catch (ArgumentException) { }
-        }
-    }
-
-    void ServerSaid(int mark, string text) =>
-        Assert.True(SpinWait.SpinUntil(() => app.ServerLog.Skip(mark).Any(l => l.Contains(text)), TimeSpan.FromSeconds(10)),
-            $"the server did not log \"{text}\":\n{string.Join("\n", app.ServerLog.Skip(mark))}");
 }
 
 /// <summary>Runs a class's tests in the order they are written.</summary>

@@ -7,6 +7,7 @@ using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
 using Selvavan.Antenno.Mobile.Shared.Types;
 using SkiaSharp;
 using Xunit;
+using static App.Tests.Steps;
 
 namespace App.Tests;
 
@@ -43,8 +44,8 @@ public class ReportsTests
 
         var mark = app.ServerLog.Length;
         Do(() => Host.Tap(Next));
-        ServerSaid(mark, "Deep pothole outside number 48");
-        ServerSaid(mark, "complete with 1 photo(s), sent to Harbourside City Council");
+        app.ServerSaid(mark, "Deep pothole outside number 48");
+        app.ServerSaid(mark, "complete with 1 photo(s), sent to Harbourside City Council");
         Assert.Contains("Ref: R", Host.Screen());
     }
 
@@ -58,7 +59,7 @@ public class ReportsTests
 
         var mark = app.ServerLog.Length;
         Do(() => Host.Tap(Next));
-        ServerSaid(mark, "check: type 2 at (-43.387, 172.2193) -> []");
+        app.ServerSaid(mark, "check: type 2 at (-43.387, 172.2193) -> []");
         Assert.Contains("dialog \"This report can't be sent\"", Host.Screen());
         Do(() => Host.Tap("positive"));
         Assert.StartsWith("activity LandingActivity", Host.Screen());
@@ -92,8 +93,8 @@ public class ReportsTests
         Do(() => Host.Tap(Next));
         var mark = app.ServerLog.Length;
         Do(() => Host.Tap(Next));
-        ServerSaid(mark, "Water leaking from the footpath");
-        ServerSaid(mark, "complete with 0 photo(s)");
+        app.ServerSaid(mark, "Water leaking from the footpath");
+        app.ServerSaid(mark, "complete with 0 photo(s)");
     }
 
     [Fact]
@@ -110,7 +111,7 @@ public class ReportsTests
         var mark = app.ServerLog.Length;
         Do(() => Host.Tap("delete_report_button", Row(Host.Screen(), $"Ref: {code}")));
         Do(() => Host.Tap("positive"));
-        ServerSaid(mark, $"report: {code} deleted");
+        app.ServerSaid(mark, $"report: {code} deleted");
 
         var screen = Host.Screen();
         Assert.DoesNotContain("220 Great South Way", screen);
@@ -123,7 +124,7 @@ public class ReportsTests
         var code = await Sent("62 Ridge Road, Hillcrest Park, Harbourside 5012, New Zealand", -41.1740, 174.8878);
         var mark = app.ServerLog.Length;
         app.Operator($"respond {code} Crew booked | A crew will fill the pothole on Monday.");
-        ServerSaid(mark, $"to report {code}");
+        app.ServerSaid(mark, $"to report {code}");
         var responseId = Regex.Match(app.ServerLog.Skip(mark).First(l => l.Contains($"to report {code}")), @"response (\d+)").Groups[1].Value;
 
         Landing("reportsTabButton");
@@ -133,7 +134,7 @@ public class ReportsTests
         Assert.Contains("RESPONSES (1)", Host.Screen());
         Do(() => Host.Tap("submittedReportViewPager", 1));
         Assert.Contains("\"A crew will fill the pothole on Monday.\"", Host.Screen());
-        ServerSaid(mark, $"viewed: profile {BootStrapper.Resolve<IDeviceManager>().CurrentConfigProfile.ConfigProfileId} responses [{responseId}]");
+        app.ServerSaid(mark, $"viewed: profile {BootStrapper.Resolve<IDeviceManager>().CurrentConfigProfile.ConfigProfileId} responses [{responseId}]");
 
         Do(Host.Back);
         Assert.True(SpinWait.SpinUntil(() => Host.Wait() && Card().Contains("\"1 response\""), TimeSpan.FromSeconds(10)), Host.Screen());
@@ -174,45 +175,6 @@ public class ReportsTests
         Landing("reportsTabButton");
         Do(() => Host.Tap("reportsRecyclerView", Row(Host.Screen(), text)));
     }
-
-    static void Do(Action action)
-    {
-        action();
-        Assert.True(Host.Wait(), "the app did not settle");
-    }
-
-    // Back to the landing screen, then onto a tab (through another, so the tab loads afresh).
-    static void Landing(string tabButton)
-    {
-        for (var i = 0; i < 10 && !Host.Screen().StartsWith("activity LandingActivity"); i++)
-            Do(Host.Back);
-        Do(() => Host.Tap(tabButton == "placesTabButton" ? "postsTabButton" : "placesTabButton"));
-        Do(() => Host.Tap(tabButton));
-    }
-
-    // The list row whose text holds TEXT, once the list shows it (it loads in the background).
-    static int Row(string screen, string text)
-    {
-        if (!screen.Contains(text) && SpinWait.SpinUntil(() => Host.Screen().Contains(text), TimeSpan.FromSeconds(10)))
-            screen = Host.Screen();
-        var rows = Regex.Split(screen, @"\n\s*row \d+:").Skip(1).ToList();
-        var row = rows.FindIndex(r => r.Contains(text));
-        Assert.True(row >= 0, $"no row shows {text}:\n{screen}");
-        return row;
-    }
-
-    static bool Printed(string text)
-    {
-        while (true)
-        {
-            try { return Host.Messages.ToArray().Any(m => m.Contains(text)); }
-            catch (ArgumentException) { }
-        }
-    }
-
-    void ServerSaid(int mark, string text) =>
-        Assert.True(SpinWait.SpinUntil(() => app.ServerLog.Skip(mark).Any(l => l.Contains(text)), TimeSpan.FromSeconds(10)),
-            $"the server did not log \"{text}\":\n{string.Join("\n", app.ServerLog.Skip(mark))}");
 
     // ---- made ready beforehand ----
 

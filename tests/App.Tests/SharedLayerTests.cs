@@ -7,6 +7,7 @@ using Selvavan.Antenno.Mobile.Shared.ViewModels;
 using AndroidX.Work;
 using Selvavan.Antenno.Mobile.AndroidApp.Workers;
 using Xunit;
+using static App.Tests.Steps;
 
 namespace App.Tests;
 
@@ -17,19 +18,6 @@ public class SharedLayerTests
     readonly AppFixture _app;
 
     public SharedLayerTests(AppFixture app) => _app = app;
-
-    static async Task<long> AddPlace(string name, string address, double lat, double lng)
-    {
-        var viewModel = BootStrapper.Resolve<IAddEditPlaceViewModel>();
-        await viewModel.LoadViewModelData(0);
-        viewModel.PopulatePlaceName(name);
-        viewModel.PopulateAddressDetail(address, lat, lng, "test-" + name);
-        string result = null;
-        viewModel.SavePlace(ok => result = ok, fail => result = fail);
-        Assert.Equal("New place added", result);
-        var places = await BootStrapper.Resolve<IAntennoRepository>().GetAllPlaces();
-        return places.Single(p => p.PlaceName == name).PlaceId;
-    }
 
     [Fact]
     public void Start_up_registers_the_device_with_its_messaging_token()
