@@ -146,13 +146,7 @@ public class ReportsTests
     async Task NewReport(string category, string type)
     {
         if (!(await BootStrapper.Resolve<IAntennoRepository>().GetAllPlaces()).Any(p => p.PlaceName == "Depot"))
-        {
-            var place = BootStrapper.Resolve<IAddEditPlaceViewModel>();
-            await place.LoadViewModelData(0);
-            place.PopulatePlaceName("Depot");
-            place.PopulateAddressDetail("12 Harbour View Road, Kowhai Bay, Harbourside 5010, New Zealand", -41.2012, 174.9021, "test-depot");
-            place.SavePlace(_ => { }, _ => { });
-        }
+            await AddPlace("Depot", "12 Harbour View Road, Kowhai Bay, Harbourside 5010, New Zealand", -41.2012, 174.9021);
         Landing("reportsTabButton");
         Assert.True(SpinWait.SpinUntil(() => Host.Wait() && !Regex.IsMatch(Host.Screen(), "addReportFloatingActionButton .*disabled"), TimeSpan.FromSeconds(10)), Host.Screen());
 
