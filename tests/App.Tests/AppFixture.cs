@@ -15,6 +15,7 @@ public sealed class AppFixture : IDisposable
 {
     readonly Process _server;
     readonly List<string> _serverLog = new();
+    readonly string _home;
 
     public AppFixture()
     {
@@ -45,8 +46,8 @@ public sealed class AppFixture : IDisposable
         if (!listening.Task.Wait(TimeSpan.FromSeconds(30)))
             throw new InvalidOperationException("the server replacement did not start");
 
-        var home = Directory.CreateTempSubdirectory("app-home-").FullName;
-        Environment.SetEnvironmentVariable("HOME", home);
+        _home = Directory.CreateTempSubdirectory("app-home-").FullName;
+        Environment.SetEnvironmentVariable("HOME", _home);
         Environment.SetEnvironmentVariable("APP_CONFIG_URI", url + "/api/config");
         Environment.SetEnvironmentVariable("APP_GEOIP_URI", url + "/v1/ip/geo.json");
 
@@ -77,6 +78,7 @@ public sealed class AppFixture : IDisposable
     {
         _server.Kill(true);
         _server.Dispose();
+        Directory.Delete(_home, true);
     }
 }
 

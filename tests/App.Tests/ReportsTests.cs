@@ -220,7 +220,7 @@ public class ReportsTests
         var exif = "Exif\0\0"u8.ToArray().Concat(tiff.ToArray()).ToArray();
         var segment = new byte[] { 0xFF, 0xE1, (byte)((exif.Length + 2) >> 8), (byte)(exif.Length + 2) };
 
-        var path = Path.Combine(Path.GetTempPath(), $"photo-{Guid.NewGuid()}.jpg");
+        var path = Path.Combine(Environment.GetEnvironmentVariable("HOME"), $"photo-{Guid.NewGuid()}.jpg");
         File.WriteAllBytes(path, jpeg.Take(2).Concat(segment).Concat(exif).Concat(jpeg.Skip(2)).ToArray());
         return path;
     }

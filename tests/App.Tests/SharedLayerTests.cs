@@ -56,7 +56,7 @@ public class SharedLayerTests
     public async Task A_draft_report_is_sent_and_its_photo_uploaded_by_the_worker()
     {
         await AddPlace("Paddock", "150 Main Street, Tussock Plains 7500, New Zealand", -43.4165, 172.2262);
-        var photo = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
+        var photo = Path.Combine(Environment.GetEnvironmentVariable("HOME"), Guid.NewGuid() + ".jpg");
         using (var bitmap = new SkiaSharp.SKBitmap(40, 30))
             File.WriteAllBytes(photo, bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 90).ToArray());
 
