@@ -372,7 +372,7 @@ namespace Android.StandIn
                 Print($"({view.IdName ?? view.GetType().Name} is disabled)");
                 return;
             }
-            if (!view.PerformClick())
+            if (!view.PerformTouch() && !view.PerformClick())
                 Print($"({view.IdName ?? view.GetType().Name} does nothing on a tap)");
         }
 

@@ -75,9 +75,7 @@ namespace Android.Views
             remove => click -= value;
         }
 
-#pragma warning disable CS0067 // kept for subscribers; the stand-in has no touches
         public event EventHandler<TouchEventArgs> Touch;
-#pragma warning restore CS0067
 
         public T FindViewById<T>(int id) where T : View
         {
@@ -126,6 +124,16 @@ namespace Android.Views
 
         // Child views as they show on screen, with the list row each one is (null: not a row).
         internal virtual IEnumerable<(View View, int? Row)> ShownChildren => Children.Select(c => (c, (int?)null));
+
+        // A tap's touch, as a finger's: false when no handler takes it (Handled starts true).
+        internal bool PerformTouch()
+        {
+            if (Touch == null)
+                return false;
+            var args = new TouchEventArgs { Handled = true };
+            Touch(this, args);
+            return args.Handled;
+        }
 
         internal virtual bool PerformClick()
         {

@@ -159,8 +159,8 @@ namespace Google.Places
             var words = (request.Query ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var bounds = (request.LocationBias as RectangularBounds)?.Bounds;
             var found = AddressBook.Entries
-                .Where(e => bounds == null || bounds.Contains(e.Latitude, e.Longitude))
                 .Where(e => words.All(w => e.Text.Contains(w, StringComparison.OrdinalIgnoreCase)))
+                .OrderBy(e => bounds == null || bounds.Contains(e.Latitude, e.Longitude) ? 0 : 1)
                 .Take(MaxPredictions)
                 .Select(e => (AutocompletePrediction)new Prediction(e))
                 .ToList();
