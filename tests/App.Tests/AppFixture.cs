@@ -7,9 +7,9 @@ using Xunit;
 namespace App.Tests;
 
 /// <summary>
-/// One app per test process, as on a phone: a fresh data folder (HOME), the back-end replacement
-/// started on a free local port, the app's addresses pointed at it, then the app started the way the
-/// device program starts it. Tests share it, so they run in one collection.
+/// One app per test process, as on a phone: a fresh data folder (HOME), the app's addresses pointed
+/// at a free local port, the app started the way the device program starts it, then the back-end
+/// replacement started on that port. Tests share it, so they run in one collection.
 /// </summary>
 public sealed class AppFixture : IDisposable
 {
@@ -31,6 +31,17 @@ public sealed class AppFixture : IDisposable
         listener.Stop();
         var url = $"http://127.0.0.1:{port}";
 
+        _home = Directory.CreateTempSubdirectory("app-home-").FullName;
+        Environment.SetEnvironmentVariable("HOME", _home);
+        Environment.SetEnvironmentVariable("APP_CONFIG_URI", url + "/api/config");
+        Environment.SetEnvironmentVariable("APP_GEOIP_URI", url + "/v1/ip/geo.json");
+
+        // The phone starts before its server listens: its first registration fails and is handed to
+        // the background worker, which registers it once the server is up.
+        Phone.Start();
+        if (!SpinWait.SpinUntil(() => Host.ServicesBusy, TimeSpan.FromSeconds(30)))
+            throw new InvalidOperationException("the failed registration was not handed to the worker");
+
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
         foreach (var arg in new[] { serverDll, Path.Combine(root, "stubs", "Server", "data.json"), "--urls", url })
             start.ArgumentList.Add(arg);
@@ -46,12 +57,6 @@ public sealed class AppFixture : IDisposable
         if (!listening.Task.Wait(TimeSpan.FromSeconds(30)))
             throw new InvalidOperationException("the server replacement did not start");
 
-        _home = Directory.CreateTempSubdirectory("app-home-").FullName;
-        Environment.SetEnvironmentVariable("HOME", _home);
-        Environment.SetEnvironmentVariable("APP_CONFIG_URI", url + "/api/config");
-        Environment.SetEnvironmentVariable("APP_GEOIP_URI", url + "/v1/ip/geo.json");
-
-        Phone.Start();
         // Registration runs on its own thread; it ends with the messaging token sent to the server.
         if (!SpinWait.SpinUntil(() => ServerLog.Any(line => line.StartsWith("PUT /api/config/notificationToken")), TimeSpan.FromSeconds(30)))
             throw new InvalidOperationException("the app did not register with the server replacement");

@@ -9,7 +9,9 @@ namespace App.Tests;
 [Collection("app")]
 public class StartUpTests
 {
-    public StartUpTests(AppFixture app) { }
+    readonly AppFixture app;
+
+    public StartUpTests(AppFixture app) => this.app = app;
 
     static string Show(string tab)
     {
@@ -31,5 +33,15 @@ public class StartUpTests
         Host.Tap("btnCopySupportCode");
         Host.Wait();
         Assert.Contains("clipboard: " + supportCode, Host.Messages);
+    }
+
+    [Fact]
+    public void A_phone_started_before_its_server_is_registered_by_the_background_worker()
+    {
+        // The fixture starts the phone first, lets its failed registration reach the worker, then
+        // starts the server and taps nothing until the phone has registered.
+        Assert.StartsWith("register: device", app.ServerLog[1]);
+        Assert.Contains("(new", app.ServerLog[1]);
+        Assert.NotEqual(0, BootStrapper.Resolve<IDeviceManager>().CurrentDevice.DeviceId);
     }
 }

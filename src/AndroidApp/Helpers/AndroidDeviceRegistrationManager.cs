@@ -69,8 +69,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
         public string ApplicationVersion => AntennoApplication.Current.PackageManager.GetPackageInfo(AntennoApplication.Current.PackageName, 0).VersionName;
 
         /// <summary>
-        /// Fire-and-forget: returns at once, and any failure hands the work to a unique background
-        /// job instead of surfacing to the caller.
+        /// Fire-and-forget: returns at once, and any failure (or a phone left without a device id)
+        /// hands the work to a unique background job instead of surfacing to the caller.
         /// </summary>
         public void RegisterConfigurationNoWait(bool logExceptions)
         {
@@ -82,6 +82,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 try
                 {
                     await RegisterConfiguration(logExceptions);
+                    // RegisterConfiguration catches its own failures: a phone still without a
+                    // device id is handed to the worker.
+                    if (BootStrapper.Resolve<IDeviceManager>().CurrentDevice.DeviceId == 0)
+                        RegisterConfigurationNoWaitWithWorker(logExceptions);
                 }
                 catch (ApiConnectionException e)
                 {

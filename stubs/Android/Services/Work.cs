@@ -1,7 +1,8 @@
 // Stand-in for AndroidX WorkManager (AndroidX.Work), CallbackToFutureAdapter (AndroidX.Concurrent.Futures)
 // and Guava's ListenableFuture (Google.Common.Util.Concurrent): enqueued workers run on the thread pool,
 // unique work honours Keep/Append/Replace, and a Retry result runs again after its back-off
-// (at most WorkManager.MaxTries tries; back-off seconds are scaled to Host.BackoffMillisPerSecond).
+// (while the back-offs add up to at most WorkManager.MaxBackoffSeconds; back-off seconds are scaled to
+// Host.BackoffMillisPerSecond).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -190,7 +191,7 @@ namespace AndroidX.Work
 
     public abstract class WorkManager : Java.Lang.Object
     {
-        internal const int MaxTries = 3;
+        internal const long MaxBackoffSeconds = 600;
 
         static readonly WorkManager instance = new Manager();
         static readonly Dictionary<string, Unique> unique = new Dictionary<string, Unique>();
@@ -260,13 +261,14 @@ namespace AndroidX.Work
         {
             try
             {
+                long waited = 0;
                 for (var attempt = 1; u.Generation == generation; attempt++)
                 {
                     var result = await RunOnce(request);
                     Console.WriteLine($"WorkManager: {name} ({request.WorkerType.Name}) try {attempt}: {result}");
-                    if (result != "Retry" || attempt >= MaxTries)
-                        return;
                     var seconds = request.Backoff.IsExponential ? request.BackoffSeconds << (attempt - 1) : request.BackoffSeconds * attempt;
+                    if (result != "Retry" || (waited += seconds) > MaxBackoffSeconds)
+                        return;
                     await System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(seconds * Android.StandIn.Host.BackoffMillisPerSecond));
                 }
             }
