@@ -76,6 +76,8 @@ public class ReportsTests
         Do(Host.Back);
         Do(() => Host.Tap("positive"));
         Assert.True(Printed("snackbar: Draft report saved"));
+        Landing("reportsTabButton");
+        Assert.Contains("addPlaceButton Button \"Add a place\" (gone)", Host.Screen());
 
         OpenReport("7 Mill Lane");
         Assert.Contains("\"Step 3 of 5\"", Host.Screen());
