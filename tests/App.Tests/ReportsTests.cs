@@ -29,6 +29,7 @@ public class ReportsTests
     {
         await NewReport("Roads", "Pothole");
         Do(() => Host.Tap(Next));
+        Assert.Contains("removeButtonOne TextView \"Remove\" (gone)", Host.Screen());
         Do(() => Host.Tap("addPhotoButton"));
         Do(() => Host.Pick(0));
         Do(() => Host.Photo(JpegWithGps(-41.2052, 174.9098)));
