@@ -3,6 +3,7 @@ using Android.StandIn;
 using Selvavan.Antenno.Mobile.AndroidApp.Services;
 using Selvavan.Antenno.Mobile.Shared;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
+using Selvavan.Antenno.Mobile.Shared.Interfaces.Repository;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
 using Selvavan.Antenno.Mobile.Shared.Types;
 using Xunit;
@@ -44,6 +45,18 @@ public class PostsPlacesNotificationsTests
         Assert.Contains("Summer concert in the park", screen);
         Assert.Contains("Water main flushing", screen);
         Assert.DoesNotContain("new posts", Host.Notifications());
+    }
+
+    [Fact]
+    public async Task A_post_thanked_just_before_leaving_the_list_stays_thanked()
+    {
+        Landing("postsTabButton");
+        var mark = app.ServerLog.Length;
+        Host.Tap("thank_button", Row(Host.Screen(), "Water main flushing"));
+        Do(() => Host.Tap("placesTabButton"));
+        app.ServerSaid(mark, $"thank: profile {Profile} post 103");
+        Assert.True(Host.Wait());
+        Assert.True((await BootStrapper.Resolve<IAntennoRepository>().GetContentItemById(103)).IsThanked);
     }
 
     [Fact]

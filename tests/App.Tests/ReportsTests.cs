@@ -143,6 +143,33 @@ public class ReportsTests
         Assert.True(SpinWait.SpinUntil(() => Host.Wait() && Card().Contains("\"1 response\""), TimeSpan.FromSeconds(10)), Host.Screen());
     }
 
+    [Fact]
+    public async Task F_a_draft_whose_first_photo_is_gone_reopens_with_its_other_photo()
+    {
+        await NewReport("Roads", "Pothole");
+        Do(() => Host.Tap(Next));
+        var photos = new[] { JpegWithGps(-41.2051, 174.8990), JpegWithGps(-41.2051, 174.8990) };
+        foreach (var photo in photos)
+        {
+            Do(() => Host.Tap("addPhotoButton"));
+            Do(() => Host.Pick(1));
+            Do(() => Host.Photo(photo));
+        }
+        Do(() => Host.Tap(Next));
+        Do(() => Host.MapClick(-41.2051, 174.8990));
+        Do(Host.Back);
+        Do(() => Host.Tap("positive"));
+        File.Delete(photos[0]);
+
+        OpenReport("3 Pohutukawa Crescent");
+        Do(() => Host.Tap("reportProgressBackButton"));
+        var screen = Host.Screen();
+        Assert.Contains("removeButtonOne TextView \"Remove\"\n", screen);
+        Assert.Contains("removeButtonTwo TextView \"Remove\" (gone)", screen);
+        Do(Host.Back);
+        Do(() => Host.Tap("positive"));
+    }
+
     // ---- as a user ----
 
     // A place in Harbourside (its council's report types), the reports tab, a new report of TYPE.

@@ -441,14 +441,14 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
             if (deviceManager.IsOnline && !deviceManager.CurrentConfigProfile.AppVersionIsTooOld)
             {
                 // The view model call runs on a worker thread; the toast callbacks post back to
-                // the UI thread because Toast needs it.
+                // the UI thread because Toast needs it, unless the fragment was detached meanwhile.
                 ThreadPool.QueueUserWorkItem(_ =>
                 {
                     ViewModel.ThankContentItem(contentItemId, isThanked,
                         sMessage => ReloadData(),
                         sMessage =>
                         {
-                            Activity.RunOnUiThread(() =>
+                            Activity?.RunOnUiThread(() =>
                             {
                                 Toast.MakeText(Context, sMessage, ToastLength.Short).Show();
                             });
@@ -456,7 +456,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                         fMessage =>
                         {
                             ReloadData();
-                            Activity.RunOnUiThread(() =>
+                            Activity?.RunOnUiThread(() =>
                             {
                                 Toast.MakeText(Context, fMessage, ToastLength.Short).Show();
                             });

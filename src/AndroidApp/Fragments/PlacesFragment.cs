@@ -62,6 +62,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
 
             _placesRecyclerView = retView.FindViewById<RecyclerView>(Resource.Id.placesRecyclerView);
             _placesRecyclerViewLayoutManager = new LinearLayoutManager(Activity);
+            // A new view gets a new adapter (see UpdateView).
+            _placeRecyclerAdapter = null;
 
             _noNetworkView = retView.FindViewById<TextView>(Resource.Id.noNetworkTextView);
             _noNetworkView.Text = Resources.GetString(Resource.String.no_network);
@@ -142,8 +144,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                     // A null list and an empty list both show the empty-list message.
                     if (ViewModel.AllPlaces != null && ViewModel.AllPlaces.Count > 0)
                     {
-                        // The adapter is built once; later updates only replace its data, so the
-                        // click handler is fixed by the online state at that first build.
+                        // The adapter is built once per view; later updates only replace its data, so
+                        // the click handler is fixed by the online state at that first build.
                         if (_placeRecyclerAdapter == null)
                         {
                             if (deviceManager.IsOnline)

@@ -154,11 +154,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                           .InvokeMapType(GoogleMap.MapTypeNormal)
                           .InvokeCamera(camPos);
 
-            // The map fragment is added through this fragment's FragmentManager into the layout's
-            // container. GetMapAsync calls OnMapReady later, and only then is _map set.
+            // The map fragment goes through this fragment's FragmentManager into the layout's
+            // container, replacing the map an earlier view of this step left there. GetMapAsync
+            // calls OnMapReady later, and only then is _map set.
             var ft = FragmentManager.BeginTransaction();
             _mapFragment = SupportMapFragment.NewInstance(options);
-            ft.Add(Resource.Id.reportLocationMapContainer, _mapFragment, "map");
+            ft.Replace(Resource.Id.reportLocationMapContainer, _mapFragment, "map");
             ft.Commit();
             _mapFragment.GetMapAsync(this);
             // This runs before the map exists, so it only sets the next button state. Camera and
@@ -487,7 +488,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                     _lat = lat;
                     _lng = lng;
                     ViewModel.PopulateLocationDetail(finalAddress, addressLat, addressLng, lat, lng, locationDistance, locationSource);
-                    Activity.RunOnUiThread(() =>
+                    // A step left while the lookup ran has no activity; the view is not touched then.
+                    Activity?.RunOnUiThread(() =>
                     {
                         _enableNextButtonAction(true);
                         if (updateView)
@@ -504,7 +506,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                     // When the lookup fails, the coordinates are still saved with a null address.
                     // The hint then falls back to a placeholder for the source.
                     ViewModel.PopulateLocationDetail(null, null, null, lat, lng, null, locationSource);
-                    Activity.RunOnUiThread(() => { SetAddressHintText(null, locationSource); });
+                    Activity?.RunOnUiThread(() => { SetAddressHintText(null, locationSource); });
                 }
             });
         }

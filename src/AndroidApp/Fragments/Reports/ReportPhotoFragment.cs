@@ -240,8 +240,15 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 					{
 						var uri = Android.Net.Uri.Parse(photo.Url);
 						// Passing true means that restoring saved photos does not mark the report
-						// as modified.
-						await AddImage(uri, true);
+						// as modified. A photo that can't be opened is logged and the rest still load.
+						try
+						{
+							await AddImage(uri, true);
+						}
+						catch (Exception ex)
+						{
+							BootStrapper.Resolve<ILoggingManager>().Log("ReportPhotoFragment.RenderPhotos", "Problem rendering photo: " + ex.Message, LogLevel.Error, TrackEventType.IssueReportUpload);
+						}
 					}
 					Console.WriteLine($"  - ReportPhotoFragment: RenderPhotos-done:  Id:{fragmentId} {ViewModel.IssueReport.IssueReportId} #Already: {ViewModel.IssueReport.Photos.Count} local:{_selectedImageItems.Count}");
 				}
@@ -437,8 +444,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 				case 1:
 					{
 						// Only the first result is checked, so the first permission in the
-						// requested array is the one that decides.
-						if (grantResults[0] == Permission.Granted)
+						// requested array is the one that decides; an interrupted request has none.
+						if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
 						{
 							TakePicture();
 						}
@@ -451,7 +458,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 					}
 				case 2:
 					{
-						if (grantResults[0] == Permission.Granted)
+						if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
 						{
 							SelectImage();
 						}

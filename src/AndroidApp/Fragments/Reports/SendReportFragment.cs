@@ -159,8 +159,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             var fragTx = FragmentManager.BeginTransaction();
             _mapFragment = SupportMapFragment.NewInstance(options);
             // The map fragment goes into the container through FragmentManager with the tag "map".
-            // It is added again each time the view is created.
-            fragTx.Add(Resource.Id.sendReportMapFragmentLayout, _mapFragment, "map");
+            // Each new view replaces the map an earlier one left there.
+            fragTx.Replace(Resource.Id.sendReportMapFragmentLayout, _mapFragment, "map");
 
             fragTx.Commit();
 

@@ -226,20 +226,20 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                 SubmittedReportThirdPhoto.ClipToOutline = true;
             }, null, BuildVersionCodes.Lollipop);
 
-            // The bitmaps are decoded off the UI thread, but the method waits for them, so the
-            // photos are set before this returns.
+            // The bitmaps are decoded off the UI thread, and the method waits for them; the photos
+            // are set on the UI thread once this returns.
             var task = Task.Run(async () =>
             {
                 if (secondPhotoUri != null)
                 {
                     var bitmap = await AndroidHelpers.LoadAndResizeBitmapAsync(secondPhotoUri, Activity.ContentResolver);
-                    SubmittedReportSecondPhoto.SetImageBitmap(bitmap);
+                    Activity.RunOnUiThread(() => SubmittedReportSecondPhoto.SetImageBitmap(bitmap));
                 }
 
                 if (thirdPhotoUri != null)
                 {
                     var bitmap = await AndroidHelpers.LoadAndResizeBitmapAsync(thirdPhotoUri, Activity.ContentResolver);
-                    SubmittedReportThirdPhoto.SetImageBitmap(bitmap);
+                    Activity.RunOnUiThread(() => SubmittedReportThirdPhoto.SetImageBitmap(bitmap));
                 }
             });
 
@@ -261,8 +261,9 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             var transaction = FragmentManager.BeginTransaction();
 
             _mapFragment = SupportMapFragment.NewInstance(mapOptions);
-            // The map is added as a child into the SubmittedReportMap container and tagged "map".
-            transaction.Add(Resource.Id.SubmittedReportMap, _mapFragment, "map");
+            // The map goes into the SubmittedReportMap container, tagged "map", replacing the map an
+            // earlier view left there.
+            transaction.Replace(Resource.Id.SubmittedReportMap, _mapFragment, "map");
             transaction.Commit();
 
             // OnMapReady is called later, once the map is ready; until then _map stays null.

@@ -234,11 +234,11 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                         await issueReportService.ViewdIssueReportResponses(irrs.Select(x => x.IssueReportResponseId).ToList());
 
                         //Set local DB response record as set on server.
-                        irrs.ForEach(async x =>
+                        foreach (var x in irrs)
                         {
                             x.ReadFlagSavedToServer = true;
                             await issueReportManager.InsertOrUpdateIssueReportResponse(x);
-                        });
+                        }
                     }
                 }
                 catch (Exception ex)
