@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Selvavan.Antenno.Mobile.Shared;
 using Selvavan.Antenno.Mobile.Shared.Domain.Models;
@@ -21,6 +22,12 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
     public class BaseService
     {
         private readonly IHttpService _httpService;
+
+        /// <summary>
+        /// Set while RegisterNewConfigProfileAgain registers, so that a 401 or 505 answer to that
+        /// registration is thrown rather than met by registering again without end.
+        /// </summary>
+        private static readonly AsyncLocal<bool> _registeringAgain = new AsyncLocal<bool>();
 
         /// <summary>
         /// Resolved again on every read, so a profile that RegisterNewConfigProfileAgain updated in
@@ -184,7 +191,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                             // This cast assumes the response is HTTP, which holds for the http and
                             // https URIs used here.
                             var y = (HttpWebResponse) x.Response;
-                            if (y.StatusCode == HttpStatusCode.Unauthorized) //401
+                            if (y.StatusCode == HttpStatusCode.Unauthorized && !_registeringAgain.Value) //401
                             {
                                 // Maybe it's a stale token: register the ConfigProfile again and retry.
                                 await RegisterNewConfigProfileAgain();
@@ -193,7 +200,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                                 var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: 5000).Result;
                                 return retryResult;
                             }
-                            else if (y.StatusCode == HttpStatusCode.HttpVersionNotSupported) //505
+                            else if (y.StatusCode == HttpStatusCode.HttpVersionNotSupported && !_registeringAgain.Value) //505
                             {
                                 // Our API URLs changed - the new configure profile URI is sent in the response body.
                                 // Set that on our current profile and register again.
@@ -212,9 +219,9 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                                 var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: 5000).Result;
                                 return retryResult;
                             }
-                            // Any other HTTP error status leaves this exception alone and moves on
-                            // to the next inner exception. It is rethrown at the end if nothing
-                            // else matches.
+                            // Any other HTTP error status, or a 401 or 505 answer to the registration
+                            // made here, leaves this exception alone and moves on to the next inner
+                            // exception. It is rethrown at the end if nothing else matches.
                             continue;
                         }
                         // Success is 0, so the range check below starts at 1.
@@ -255,6 +262,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
             var device = deviceManager.CurrentDevice;
 
             // go register a new profile, We will get our profile back again, with all new details. 
+            _registeringAgain.Value = true;
             var newConfigProfile = await RegisterNewConfigProfile(configProfile.ConfigureProfileApiUri, device);
             if (newConfigProfile != null)
             {
