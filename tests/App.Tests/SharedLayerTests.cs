@@ -76,13 +76,15 @@ public class SharedLayerTests
         Assert.True(await report.InitialSubmit());
         Assert.NotEqual(0, report.IssueReport.ServerId);
 
+        // The server token went stale meanwhile: the upload registers again and sends the photo anew.
+        BootStrapper.Resolve<IDeviceManager>().CurrentConfigProfile.ServerToken = "stale";
         var work = new OneTimeWorkRequest.Builder(typeof(UploadIssueReportListenableWorker))
             .SetInputData(new Data.Builder().PutString("LocalIssueReportId", id).Build()).Build();
         WorkManager.GetInstance(Android.App.Application.Context).BeginUniqueWork(UploadIssueReportListenableWorker.TAG + id, ExistingWorkPolicy.Keep, work).Enqueue();
         Android.StandIn.Host.Wait();
 
         var code = report.IssueReport.AntennoReportCode;
-        Assert.Contains(_app.ServerLog, line => line.StartsWith($"photo: {code} "));
+        Assert.Contains(_app.ServerLog, line => line.StartsWith($"photo: {code} ") && !line.Contains(" 0 bytes"));
         Assert.Contains(_app.ServerLog, line => line.StartsWith($"report: {code} complete with 1 photo(s)"));
     }
 }

@@ -197,7 +197,9 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                                 await RegisterNewConfigProfileAgain();
 
                                 // Now that the ConfigProfile was registered again, try our web request again - this time letting it fail
-                                var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: 5000).Result;
+                                // The first try read the stream to its end, so it is sent again from the start.
+                                postDataStream?.Seek(0, SeekOrigin.Begin);
+                                var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: requestTimeout).Result;
                                 return retryResult;
                             }
                             else if (y.StatusCode == HttpStatusCode.HttpVersionNotSupported && !_registeringAgain.Value) //505
@@ -216,7 +218,8 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
 
                                 await RegisterNewConfigProfileAgain();
 
-                                var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: 5000).Result;
+                                postDataStream?.Seek(0, SeekOrigin.Begin);
+                                var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: requestTimeout).Result;
                                 return retryResult;
                             }
                             // Any other HTTP error status, or a 401 or 505 answer to the registration
