@@ -86,5 +86,8 @@ public class SharedLayerTests
         var code = report.IssueReport.AntennoReportCode;
         Assert.Contains(_app.ServerLog, line => line.StartsWith($"photo: {code} ") && !line.Contains(" 0 bytes"));
         Assert.Contains(_app.ServerLog, line => line.StartsWith($"report: {code} complete with 1 photo(s)"));
+
+        // A photo the server refuses (its report is gone there) fails the upload, not passes as sent.
+        await Assert.ThrowsAnyAsync<Exception>(() => BootStrapper.Resolve<IIssueReportManager>().UploadFile(0, report.IssueReport.Photos[0], new MemoryStream(new byte[1])));
     }
 }

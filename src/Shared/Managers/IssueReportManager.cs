@@ -231,8 +231,8 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
         }
 
         /// <summary>
-        /// Upload failures are logged and swallowed, so callers cannot tell whether the photo was
-        /// sent.
+        /// Upload failures are logged and passed on, so the report is not completed without its
+        /// photo.
         /// </summary>
         public async Task UploadFile(long issueReportId, IPhoto photo, Stream fileStream)
         {
@@ -243,6 +243,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
             catch (Exception e)
             {
                 _loggingManager.Log("IssueReportManager", e, "Problem uploading photo " + photo.Url, TrackEventType.IssueReportUpload);
+                throw;
             }
         }
        
