@@ -1,6 +1,8 @@
+using System.Globalization;
 using Selvavan.Antenno.Mobile.Shared;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Repository;
+using Selvavan.Antenno.Mobile.Shared.Interfaces.Services;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
 using Selvavan.Antenno.Mobile.Shared.Types;
 using Selvavan.Antenno.Mobile.Shared.ViewModels;
@@ -26,6 +28,14 @@ public class SharedLayerTests
         Assert.NotEqual(0, deviceManager.CurrentConfigProfile.ConfigProfileId);
         Assert.False(string.IsNullOrEmpty(deviceManager.CurrentDevice.GcmToken));
         Assert.Contains(_app.ServerLog, line => line.StartsWith("token: ") && line.EndsWith(deviceManager.CurrentDevice.GcmToken));
+    }
+
+    [Fact]
+    public async Task The_geo_ip_position_is_read_alike_where_the_phone_writes_decimal_commas()
+    {
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        var position = await BootStrapper.Resolve<IGeoIPService>().GetSuggestedLocation();
+        Assert.Equal((-41.205, 174.91), (position.Latitude, position.Longitude));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using Selvavan.Antenno.Mobile.Shared.Types;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using comhub.Shared.Domain.Utilities;
 using comhub.Shared.Domain.Exceptions;
@@ -61,13 +62,13 @@ namespace Selvavan.Antenno.Mobile.Shared.Services.ExternalServices
     {
         public string longitude { private get; set; }
         /// <summary>
-        /// Parsing uses the current culture, so a device locale with comma decimals can turn
-        /// "174.76" into the sentinel.
+        /// Parsing uses the invariant culture, as the service writes "174.76" whatever the device
+        /// locale.
         /// </summary>
-        public double Longitude { get { double doubleValue = 0.0; return (Double.TryParse(longitude, out doubleValue)) ? doubleValue : -1000; } }
+        public double Longitude { get { double doubleValue = 0.0; return (Double.TryParse(longitude, NumberStyles.Float, CultureInfo.InvariantCulture, out doubleValue)) ? doubleValue : -1000; } }
 
         public string latitude { private get; set; }
-        public double Latitude { get { double doubleValue = 0.0; return (Double.TryParse(latitude, out doubleValue)) ? doubleValue : -1000; } }
+        public double Latitude { get { double doubleValue = 0.0; return (Double.TryParse(latitude, NumberStyles.Float, CultureInfo.InvariantCulture, out doubleValue)) ? doubleValue : -1000; } }
 
         public string country_code;
     }

@@ -44,9 +44,9 @@ namespace comhub.Shared.Domain.Utilities
 		/// <returns>A <see cref="System.String" /> that represents the current <see cref="GeoCoordinate" />.</returns>
 		public override string ToString()
 		{
-			// The output has latitude first, for example "-36.84378,174.7656577". The number
-			// format follows the current culture.
-			return string.Format("{0},{1}", Latitude, Longitude);
+			// The output has latitude first, for example "-36.84378,174.7656577". The numbers
+			// are written with a decimal point whatever the current culture.
+			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", Latitude, Longitude);
 		}
 	}
 
