@@ -54,6 +54,6 @@ namespace comhub.Shared.Domain.Utilities
         /// </summary>
         public static readonly LatLngBounds NZLatLngBounds = new LatLngBounds(new GeoCoordinate(-46.615259, 167.596624), new GeoCoordinate(-34.419216, 178.428121));
 
-        public static readonly LatLngBounds AusLatLngBounds = new LatLngBounds(new GeoCoordinate(-52.616667, 179.066667), new GeoCoordinate(-29.216667, -178.9));
+        public static readonly LatLngBounds AusLatLngBounds = new LatLngBounds(new GeoCoordinate(-43.644444, 113.155), new GeoCoordinate(-10.689167, 153.637222));
     }
 }
