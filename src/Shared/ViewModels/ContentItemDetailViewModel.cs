@@ -89,11 +89,11 @@ namespace Selvavan.Antenno.Mobile.Shared.ViewModels
 
                     // The server reply pairs an item id with a thanked state. Both must match the
                     // request for the remote success message to be shown.
-                    if (onRemoteSuccessAction != null && thankedItem.Key == contentItemId
+                    if (thankedItem.Key == contentItemId
                                                       && thankedItem.Value == isThanked)
                     {
                         var thankActionMessage = isThanked ? "Thanked" : "'Thanks' removed";
-                        onRemoteSuccessAction.Invoke(thankActionMessage); // remote
+                        onRemoteSuccessAction?.Invoke(thankActionMessage); // remote
                     }
                     else if (onFailAction != null)
                     {

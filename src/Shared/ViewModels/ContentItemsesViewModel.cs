@@ -144,10 +144,10 @@ namespace Selvavan.Antenno.Mobile.Shared.ViewModels
                             DeviceManager.CurrentDevice.DeviceId, isThanked);
                 // The server result must echo this id (Key) and the requested state (Value). Any
                 // mismatch counts as a failure.
-                if (onRemoteSuccessAction != null && thankResult.Key == contentItemId && thankResult.Value == isThanked)
+                if (thankResult.Key == contentItemId && thankResult.Value == isThanked)
                 {
                     var msg = isThanked ? "Thanked" : "'Thanks' removed";
-                    onRemoteSuccessAction(msg);
+                    onRemoteSuccessAction?.Invoke(msg);
                 }
                 else if (onFailAction != null)
                 {
