@@ -78,8 +78,9 @@ public class RulesTests
     }
 
     [Fact]
-    public async Task A_server_that_cannot_be_reached_puts_the_app_offline()
+    public async Task A_server_that_cannot_be_reached_puts_the_app_offline_and_a_rename_is_told_it_failed()
     {
+        var placeId = await Steps.AddPlace("Hut", "1 Lonely Track, Nowhere", -45.0, 170.0);
         var deviceManager = BootStrapper.Resolve<IDeviceManager>();
         var profile = deviceManager.CurrentConfigProfile;
         var apiBaseUri = profile.ApiBaseUri;
@@ -91,6 +92,13 @@ public class RulesTests
         {
             await Assert.ThrowsAsync<ApiConnectionException>(() => BootStrapper.Resolve<IIssueReportService>().GetGetIssueReportTypes());
             Assert.False(deviceManager.IsOnline);
+
+            var place = BootStrapper.Resolve<IAddEditPlaceViewModel>();
+            await place.LoadViewModelData(placeId);
+            place.PopulatePlaceName("Bivvy");
+            string told = null;
+            place.SavePlace(ok => told = ok, fail => told = fail);
+            Assert.Equal("Could not save changes", told);
         }
         finally
         {

@@ -189,7 +189,7 @@ namespace Selvavan.Antenno.Mobile.Shared.ViewModels
                         await AntennoRepository.InsertOrUpdateNewLocaton(this.place);
                         onSuccessAction?.Invoke("Place name changed");
                     }
-                    catch (comhub.Shared.Domain.Exceptions.ApiConnectionException) { }
+                    catch (comhub.Shared.Domain.Exceptions.ApiConnectionException) { onFailAction?.Invoke("Could not save changes"); }
                     catch (Exception e)
                     {
                         LoggingManager.Log(GetType().Name, "Unable To Rename Place: " + e, LogLevel.Warn);
