@@ -19,7 +19,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
 {
     /// <summary>
     /// Suggests addresses for typed text, biased to the bounds given at construction. Until a
-    /// filter run succeeds ResultDictionary is null, so Count throws if the list asks before then.
+    /// filter run succeeds ResultDictionary is null, and the list sees no items.
     /// </summary>
     public class AddressAutoCompleteAdapter : BaseAdapter, IFilterable
     {
@@ -39,14 +39,14 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
             {
                 // Reads the list the filter last stored, which is replaced wholesale on each
                 // successful run.
-                return ResultDictionary.Count;
+                return ResultDictionary?.Count ?? 0;
             }
         }
 
         public override Object GetItem(int position)
         {
             // Out-of-range positions yield null, which GetView then shows as empty text.
-            if (position >= 0 && position < ResultDictionary.Count)
+            if (ResultDictionary != null && position >= 0 && position < ResultDictionary.Count)
             {
                 // Returns the display text; the key (the place id) is not exposed through this
                 // method.
@@ -104,6 +104,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
             AutocompleteSessionToken autocompleteSessionToken;
             AddressAutoCompleteAdapter parentAdapter;
             private LatLngBounds latLngBounds;
+            List<KeyValuePair<string, string>> resultDictionary;
 
             public AddressFilter(Context context, AddressAutoCompleteAdapter parentAdapter, LatLngBounds latLngBounds)
             {
@@ -133,9 +134,9 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
                             filterResults.Values = resultDictionary.Select(x => x.Value).ToArray();
                             filterResults.Count = resultDictionary.Count;
 
-                            // The adapter's list is swapped here, on the worker thread, before
-                            // PublishResults notifies the view on the UI thread.
-                            parentAdapter.ResultDictionary = resultDictionary;
+                            // Kept for PublishResults, which hands it to the adapter on the UI
+                            // thread as it notifies the view.
+                            this.resultDictionary = resultDictionary;
                         }
                     }
                 }
@@ -151,6 +152,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
             {
                 // Zero results invalidate the list so the drop-down closes; the previous
                 // ResultDictionary is kept, not cleared.
+                parentAdapter.ResultDictionary = resultDictionary;
                 if (results != null && results.Count > 0)
                 {
                     parentAdapter.NotifyDataSetChanged();
