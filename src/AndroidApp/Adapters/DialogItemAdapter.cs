@@ -51,8 +51,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
             var iconView = convertView.FindViewById<ImageView>(Resource.Id.imageview_icon);
             iconView.SetImageResource(ListItemIconIds[position]);
 
-            // A handler is attached only once per row view. Because views are recycled, a row can
-            // keep the handler of the position it was first bound to.
+            // Views are recycled, so every row's handler is taken off first and the row runs the
+            // handler of the position it now shows.
+            foreach (var clickEventHandler in ClickEventHandlers)
+            {
+                linearLayout.Click -= clickEventHandler;
+            }
             if (linearLayout.HasOnClickListeners == false)
             {
                 linearLayout.Click += ClickEventHandlers[position];
