@@ -110,12 +110,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
          if (content.Photo != null) {
 
             var imageUri = Android.Net.Uri.Parse(content.Photo.Url);
-            // This blocks the binding thread until the bitmap has loaded and been set.
-            // SetImageBitmap runs on a thread-pool thread here, not on the UI thread.
+            // This blocks the binding thread until the bitmap has loaded. The bitmap is loaded on a
+            // thread-pool thread and set on the UI thread.
             Task task = Task.Run(async () =>
             {
                Bitmap bitmap = await AndroidHelpers.LoadAndResizeBitmapAsync(imageUri, _activity.ContentResolver);
-               viewHolder.ReportListItemFirstPhoto.SetImageBitmap(bitmap);
+               _activity.RunOnUiThread(() => viewHolder.ReportListItemFirstPhoto.SetImageBitmap(bitmap));
             });
             task.Wait();
          }
