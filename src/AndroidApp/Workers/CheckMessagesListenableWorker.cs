@@ -35,29 +35,37 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Workers
         {
             Log.Debug(TAG, "AttachCompleter called - Starting.");
 
-            // There is no try/catch here. If the task throws, Set is never called on the completer
-            // and the work does not complete through this path.
+            // A throw in the task is caught and retried like a failed check, so Set is always called
+            // on the completer.
             var task = Task.Run(async () =>
             {
-                Log.Debug(TAG, "AttachCompleter called - Executing CheckForNewPosts");
-                // getting data from input
-                var notificationMessageCode = InputData.GetString("NotificationMessageCode");
-
-                // resolving check messages utility class
-                var checkAndNotifyMsg = BootStrapper.Resolve<AndroidCheckPostsAndNotifyManager>();
-
-                // executing check new messages
-                var checkResult = await checkAndNotifyMsg.CheckForNewPosts(notificationMessageCode);
-
-                Log.Debug(TAG, "AttachCompleter called - CheckForNewPosts completed");
-                // A false result from CheckForNewPosts schedules another attempt instead of
-                // failing the job.
-                if (checkResult)
+                try
                 {
-                    return p0.Set(Result.InvokeSuccess());
-                }
+                    Log.Debug(TAG, "AttachCompleter called - Executing CheckForNewPosts");
+                    // getting data from input
+                    var notificationMessageCode = InputData.GetString("NotificationMessageCode");
 
-                return p0.Set(Result.InvokeRetry());
+                    // resolving check messages utility class
+                    var checkAndNotifyMsg = BootStrapper.Resolve<AndroidCheckPostsAndNotifyManager>();
+
+                    // executing check new messages
+                    var checkResult = await checkAndNotifyMsg.CheckForNewPosts(notificationMessageCode);
+
+                    Log.Debug(TAG, "AttachCompleter called - CheckForNewPosts completed");
+                    // A false result from CheckForNewPosts schedules another attempt instead of
+                    // failing the job.
+                    if (checkResult)
+                    {
+                        return p0.Set(Result.InvokeSuccess());
+                    }
+
+                    return p0.Set(Result.InvokeRetry());
+                }
+                catch (System.Exception e)
+                {
+                    Log.Error(TAG, "AttachCompleter called - CheckForNewPosts failed: " + e.Message);
+                    return p0.Set(Result.InvokeRetry());
+                }
             });
 
             return TAG;
