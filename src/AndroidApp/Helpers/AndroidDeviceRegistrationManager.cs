@@ -31,8 +31,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
         public bool HaveRegistered { get; private set; } = false;
 
         /// <summary>
-        /// Every exception is caught and logged here, so callers never see a failure and
-        /// HaveRegistered is the only sign of success.
+        /// Exceptions are logged here and passed on to the caller. A failed call to the server
+        /// inside RegisterConfigProfile is handled there and does not reach this method.
         /// </summary>
         public async Task RegisterConfiguration(bool logException)
         {
@@ -63,6 +63,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
             catch (Exception e) 
             {
                 Log.Error("FirebaseInstanceId", e.Message);
+                throw;
             }
         }
 
@@ -82,7 +83,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 try
                 {
                     await RegisterConfiguration(logExceptions);
-                    // RegisterConfiguration catches its own failures: a phone still without a
+                    // RegisterConfigProfile catches the server's failures: a phone still without a
                     // device id is handed to the worker.
                     if (BootStrapper.Resolve<IDeviceManager>().CurrentDevice.DeviceId == 0)
                         RegisterConfigurationNoWaitWithWorker(logExceptions);
