@@ -268,10 +268,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
             catch (Java.Lang.Exception e)
             {
                 BootStrapper.Resolve<ILoggingManager>().Log("AndroidHelper", "Exception opening image - uri:" + uri.ToString() + " Message: " + e.Message, LogLevel.Error);
+                throw;
             }
             catch (System.Exception e)
             {
                 BootStrapper.Resolve<ILoggingManager>().Log("AndroidHelper", "Exception opening image - uri:" + uri.ToString() + " Message: " + e.Message, LogLevel.Error);
+                throw;
             }
             finally
             {
@@ -286,8 +288,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 }
             }
 
-            // Runs after the try block, so if loading failed resizedBitmap is still null here and
-            // the compress call fails with it.
+            // Runs only when loading succeeded: a failure above is logged and passed on to the
+            // caller.
             byte[] bitmapData;
             using (var stream = new MemoryStream())
             {
