@@ -382,9 +382,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Activities
                 {
                     savePlaceMenuItem.SetEnabled(enable);
 
-                    // The icon is reset to full opacity even when disabling, so a disabled save
-                    // button no longer looks dimmed.
-                    savePlaceMenuItem.Icon?.SetAlpha(255);
+                    // A disabled save button is dimmed as a tapped menu item is.
+                    savePlaceMenuItem.Icon?.SetAlpha(enable ? 255 : 130);
                 });
             }
 
