@@ -182,11 +182,11 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
                     // The tag that overflows is replaced by a "+n" count. For example, with 5
                     // places and an overflow at index 3, it shows "+2".
                     viewGroup.RemoveViewAt(i);
-                    var reminingCount = contentItemSummary.ContentItemPlaces.Count - i;
+                    var remainingCount = contentItemSummary.ContentItemPlaces.Count - i;
 
                     viewGroup = (ViewGroup)layoutInflater.Inflate(Resource.Layout.place_display_name_item_max, viewHolder.PlacesLinearLayout);
                     textView = (TextView)viewGroup.GetChildAt(i);
-                    textView.Text = $"+{reminingCount}";
+                    textView.Text = $"+{remainingCount}";
 
                     break;
                 }

@@ -51,14 +51,14 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var viewHolder = holder as PlaceRecyclerItemViewHolder;
-            var summarViewItem = FilteredSummaryViewItems?[position];
+            var summaryViewItem = FilteredSummaryViewItems?[position];
 
-            if (summarViewItem != null && viewHolder != null)
+            if (summaryViewItem != null && viewHolder != null)
             {
-                viewHolder.PlaceId = summarViewItem.SummaryItemId;
+                viewHolder.PlaceId = summaryViewItem.SummaryItemId;
                 // A null PlaceName throws here.
-                viewHolder.NameTextView.Text = summarViewItem.PlaceName.ToUpper();
-                viewHolder.AddressTextView.Text = summarViewItem.PlaceAddress;
+                viewHolder.NameTextView.Text = summaryViewItem.PlaceName.ToUpper();
+                viewHolder.AddressTextView.Text = summaryViewItem.PlaceAddress;
                
                 // Resolved on every bind rather than stored once.
                 var deviceManager = BootStrapper.Resolve<IDeviceManager>();

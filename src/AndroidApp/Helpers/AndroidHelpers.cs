@@ -385,7 +385,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                             double? locationDistance = null;
                             Console.WriteLine("Geolocation completed:  " + address);
 
-                            var trimedAddressText = StringHelpers.AddressTextWithoutCountry(address);
+                            var trimmedAddressText = StringHelpers.AddressTextWithoutCountry(address);
 
                             var locationA = new Location("")
                             {
@@ -416,7 +416,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                                     // metres of the reported coordinates.
                                     if (locationDistance <= 20) // updates UI if phone fairly certain of location
                                     {
-                                        textViewToUpdate.Text = useFullAddress ? address : trimedAddressText;
+                                        textViewToUpdate.Text = useFullAddress ? address : trimmedAddressText;
                                         textViewToUpdate.Visibility = ViewStates.Visible;
                                     }
 

@@ -82,8 +82,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Workers
 
                         // The broadcast is sent after the response is saved, so listeners that
                         // reload find the new data.
-                        var inentMessage = new Intent("NewResponseReceived");
-                        LocalBroadcastManager.GetInstance(context).SendBroadcast(inentMessage);
+                        var intentMessage = new Intent("NewResponseReceived");
+                        LocalBroadcastManager.GetInstance(context).SendBroadcast(intentMessage);
 
                         // The server is told the response was received only after it is stored
                         // locally.

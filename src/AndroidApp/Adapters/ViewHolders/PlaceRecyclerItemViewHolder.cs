@@ -18,15 +18,15 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters.ViewHolders
       /// <summary>
       /// Null listeners leave the row or the delete button without a click handler.
       /// </summary>
-      public PlaceRecyclerItemViewHolder(View itemView, Action<long> itemClicklistener, Action<long> itemDeleteListener) : base(itemView)
+      public PlaceRecyclerItemViewHolder(View itemView, Action<long> itemClickListener, Action<long> itemDeleteListener) : base(itemView)
       {
          NameTextView = itemView.FindViewById<TextView>(Resource.Id.place_name_text_view);
          AddressTextView = itemView.FindViewById<TextView>(Resource.Id.place_address_text_view);
          DeleteButton = itemView.FindViewById<ImageButton>(Resource.Id.delete_button);
 
-         if (itemClicklistener != null)
+         if (itemClickListener != null)
          {
-            itemView.Click += (sender, args) => { itemClicklistener(this.PlaceId); };
+            itemView.Click += (sender, args) => { itemClickListener(this.PlaceId); };
          }
 
          if (itemDeleteListener != null)

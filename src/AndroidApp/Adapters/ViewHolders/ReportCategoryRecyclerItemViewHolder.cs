@@ -12,15 +12,15 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters.ViewHolders
    public class ReportCategoryRecyclerItemViewHolder : AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder
    {
       public TextView ReportCategoryTextView { get; set; }
-      public ReportCategoryRecyclerItemViewHolder(View itemView, Action<string> itemClicklistener) : base(itemView)
+      public ReportCategoryRecyclerItemViewHolder(View itemView, Action<string> itemClickListener) : base(itemView)
       {
          ReportCategoryTextView = ItemView.FindViewById<TextView>(Resource.Id.report_category_text_view);
 
-         if (itemClicklistener != null)
+         if (itemClickListener != null)
          {
             // The value passed is whatever text was bound, so two categories with the same label
             // cannot be told apart.
-            ItemView.Click += (sender, args) => { itemClicklistener(this.ReportCategoryTextView.Text); };
+            ItemView.Click += (sender, args) => { itemClickListener(this.ReportCategoryTextView.Text); };
          }
       }
    }

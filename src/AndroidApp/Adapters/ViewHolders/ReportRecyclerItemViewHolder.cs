@@ -33,7 +33,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters.ViewHolders
       public TextView ReportListReportCode { get; private set; }
       public ImageView ReportListItemFirstPhoto { get; private set; }
       public ImageButton DeleteReportButton { get; private set; }
-      public ReportRecyclerItemViewHolder(AppCompatActivity activity, Android.Views.View fragmentView, View itemView, Action<string> itemClicklistener, Action<string> itemDeleteListener) : base(itemView)
+      public ReportRecyclerItemViewHolder(AppCompatActivity activity, Android.Views.View fragmentView, View itemView, Action<string> itemClickListener, Action<string> itemDeleteListener) : base(itemView)
       {
          ReportListReportDate = itemView.FindViewById<TextView>(Resource.Id.reportListReportDate);
          ReportListReportType = itemView.FindViewById<TextView>(Resource.Id.reportListReportType);
@@ -47,7 +47,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters.ViewHolders
 
          _reportItemCardView = ItemView.FindViewById<CardView>(Resource.Id.reportListItemCard);
 
-         _itemClickListener = itemClicklistener;
+         _itemClickListener = itemClickListener;
          
          TypedValue foregroundResource = new TypedValue();
          // This resolves the theme's selectableItemBackground so that the card can show the

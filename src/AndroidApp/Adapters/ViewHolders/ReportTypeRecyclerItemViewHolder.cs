@@ -24,16 +24,16 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters.ViewHolders
       public TextView ReportTypeTextView { get; set; }
       public LinearLayout ReportTypeLayout { get; set; }
 
-      public ReportTypeRecyclerItemViewHolder(View itemView, Action<string,string> itemClicklistener) : base(itemView)
+      public ReportTypeRecyclerItemViewHolder(View itemView, Action<string,string> itemClickListener) : base(itemView)
       {
          PlaceHolderTextView = ItemView.FindViewById<TextView>(Resource.Id.reportTypePlaceHolderTextView);
          ReportCategoryTextView = ItemView.FindViewById<TextView>(Resource.Id.report_category_text_view);
          ReportTypeTextView = ItemView.FindViewById<TextView>(Resource.Id.report_type_text_view);
          ReportTypeLayout = ItemView.FindViewById<LinearLayout>(Resource.Id.report_type_linear_layout);
 
-         if (itemClicklistener != null)
+         if (itemClickListener != null)
          {
-            ItemView.Click += (sender, args) => { itemClicklistener(null, null); };
+            ItemView.Click += (sender, args) => { itemClickListener(null, null); };
          }
       }
    }

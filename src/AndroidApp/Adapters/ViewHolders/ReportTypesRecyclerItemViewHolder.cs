@@ -12,13 +12,13 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters.ViewHolders
    public class ReportTypesRecyclerItemViewHolder : AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder
    {
       public TextView ReportTypeTextView { get; set; }
-      public ReportTypesRecyclerItemViewHolder(View itemView, Action<string> itemClicklistener) : base(itemView)
+      public ReportTypesRecyclerItemViewHolder(View itemView, Action<string> itemClickListener) : base(itemView)
       {
          ReportTypeTextView = ItemView.FindViewById<TextView>(Resource.Id.report_type_name_text_view);
 
-         if (itemClicklistener != null)
+         if (itemClickListener != null)
          {
-            ItemView.Click += (sender, args) => { itemClicklistener(this.ReportTypeTextView.Text); };
+            ItemView.Click += (sender, args) => { itemClickListener(this.ReportTypeTextView.Text); };
          }
       }
    }
