@@ -77,10 +77,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Workers
                         await AndroidDeviceRegistrationManager.UpdateMessagingTokenToServer();
                         return p0.Set(Result.InvokeSuccess());
                     }
-                    catch (comhub.Shared.Domain.Exceptions.ApiConnectionException way)
+                    catch (comhub.Shared.Domain.Exceptions.ApiConnectionException ace)
                     {
                         BootStrapper.Resolve<ILoggingManager>()
-                            .Log(TAG, "Failed to register the FCM token to server (1). Message : " + way.Message, LogLevel.Warn, TrackEventType.PushNotificationHandling);
+                            .Log(TAG, "Failed to register the FCM token to server (1). Message : " + ace.Message, LogLevel.Warn, TrackEventType.PushNotificationHandling);
                         return p0.Set(Result.InvokeRetry());
                     }
                     catch (AggregateException aggEx)
@@ -98,10 +98,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Workers
 
                         return p0.Set(Result.InvokeRetry());
                     }
-                    catch (Exception gos)
+                    catch (Exception e)
                     {
                         BootStrapper.Resolve<ILoggingManager>()
-                            .Log(TAG, gos, "Failed to register the FCM token to server (3).", TrackEventType.PushNotificationHandling);
+                            .Log(TAG, e, "Failed to register the FCM token to server (3).", TrackEventType.PushNotificationHandling);
                         return p0.Set(Result.InvokeRetry());
                     }
                 });

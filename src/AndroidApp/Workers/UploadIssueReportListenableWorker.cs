@@ -89,10 +89,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Workers
 
                         return p0.Set(Result.InvokeSuccess());
                     }
-                    catch (comhub.Shared.Domain.Exceptions.ApiConnectionException way)
+                    catch (comhub.Shared.Domain.Exceptions.ApiConnectionException ace)
                     {
                         BootStrapper.Resolve<Shared.Interfaces.Managers.ILoggingManager>()
-                            .Log(TAG, "Error in Device Registration  (1). Message : " + way.Message, Shared.Types.LogLevel.Warn, Shared.Types.TrackEventType.LogMessage);
+                            .Log(TAG, "Error in Device Registration  (1). Message : " + ace.Message, Shared.Types.LogLevel.Warn, Shared.Types.TrackEventType.LogMessage);
                         return p0.Set(Result.InvokeRetry());
                     }
                     catch (AggregateException aggEx)
@@ -108,10 +108,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Workers
 
                         return p0.Set(Result.InvokeRetry());
                     }
-                    catch (Exception gos)
+                    catch (Exception e)
                     {
                         BootStrapper.Resolve<Shared.Interfaces.Managers.ILoggingManager>()
-                            .Log(TAG, gos, "Error in Device Registration  (3)");
+                            .Log(TAG, e, "Error in Device Registration  (3)");
                         return p0.Set(Result.InvokeRetry());
                     }
                 });
