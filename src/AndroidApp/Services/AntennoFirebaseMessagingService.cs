@@ -42,13 +42,13 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Services
                     notificationMessageCode == "NewNotificationAvailableSilent" ||
                     notificationMessageCode == "HeartbeatNotification")
                 {
-                    var worker = new Data.Builder()
+                    var inputData = new Data.Builder()
                         .PutString("NotificationMessageCode", notificationMessageCode)
                         .Build();
                     // Failed runs retry with exponential backoff starting at 15 seconds.
                     var findNewContentWorker = new OneTimeWorkRequest.Builder(typeof(CheckMessagesListenableWorker))
                         .AddTag(nameof(CheckMessagesListenableWorker))
-                        .SetInputData(worker)
+                        .SetInputData(inputData)
                         .SetBackoffCriteria(BackoffPolicy.Exponential, 15, TimeUnit.Seconds)
                         .Build();
 
@@ -74,12 +74,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Services
                     var issueReportResponse = new IssueReportResponse(message.Data);
                     var issueReportResponseJson = JsonConvert.SerializeObject(issueReportResponse);
 
-                    var worker = new Data.Builder()
+                    var inputData = new Data.Builder()
                         .PutString("IssueReportResponse", issueReportResponseJson)
                         .Build();
                     var checkNewIssueReportResponsesWorker = new OneTimeWorkRequest.Builder(typeof(SaveReportResponseListenableWorker))
                         .AddTag(nameof(SaveReportResponseListenableWorker))
-                        .SetInputData(worker)
+                        .SetInputData(inputData)
                         .SetBackoffCriteria(BackoffPolicy.Exponential, 15, TimeUnit.Seconds)
                         .Build();
 
@@ -121,12 +121,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Services
                 // Runs the base handler before queueing the catch-up check.
                 base.OnDeletedMessages();
 
-                var worker = new Data.Builder()
+                var inputData = new Data.Builder()
                     .PutString("NotificationMessageCode", "FcmOnDeletedMessages")
                     .Build();
                 var findNewContentWorker = new OneTimeWorkRequest.Builder(typeof(CheckMessagesListenableWorker))
                     .AddTag(nameof(CheckMessagesListenableWorker))
-                    .SetInputData(worker)
+                    .SetInputData(inputData)
                     .SetBackoffCriteria(BackoffPolicy.Exponential, 15, TimeUnit.Seconds)
                     .Build();
                 WorkManager.GetInstance(this)
@@ -167,12 +167,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Services
                 // token is saved.
                 deviceManager.UpdateDeviceAsync(deviceManager.CurrentDevice).Wait();
      
-                var worker = new Data.Builder()
+                var inputData = new Data.Builder()
                     .PutString("NewMessagingToken", newToken)
                     .Build();
                 var saveTokenWorker = new OneTimeWorkRequest.Builder(typeof(SaveNewMessagingTokenListenableWorker))
                     .AddTag(nameof(SaveNewMessagingTokenListenableWorker))
-                    .SetInputData(worker)
+                    .SetInputData(inputData)
                     .SetBackoffCriteria(BackoffPolicy.Linear,
                         10, TimeUnit.Seconds)
                     .Build();
