@@ -42,8 +42,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
             {
                 // The installation ID, not the messaging token, is what gets sent as the token
                 // profile here; the messaging token is pushed separately afterwards.
-                var task = await FirebaseInstallations.Instance.GetId();
-                var gcmToken = (string)task;
+                var installationId = await FirebaseInstallations.Instance.GetId();
+                var gcmToken = (string)installationId;
 
                 var applicationName = AntennoApplication.Current.ApplicationContext.Resources.GetString(Resource.String.app_name);
                 var applicationVersion = ApplicationVersion;
@@ -138,8 +138,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
 
             // Fetched before taking the semaphore so a slow token lookup does not hold up other
             // callers.
-            var task = await FirebaseMessaging.Instance.GetToken();
-            var newToken = (string)task;
+            var token = await FirebaseMessaging.Instance.GetToken();
+            var newToken = (string)token;
 
             await updateMessagingTokenToServerSemaphore.WaitAsync();
             try
@@ -162,8 +162,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 // receive a complete record.
                 if (string.IsNullOrEmpty(device.DeviceUniqueIdentifier) || string.IsNullOrEmpty(device.ApplicationName) || string.IsNullOrEmpty(device.AppVersion))
                 {
-                    var task2 = await FirebaseInstallations.Instance.GetId();
-                    var deviceIdentifier = (string)task2;
+                    var installationId = await FirebaseInstallations.Instance.GetId();
+                    var deviceIdentifier = (string)installationId;
 
                     var applicationName = AntennoApplication.Current.ApplicationContext.Resources.GetString(Resource.String.app_name);
                     var applicationVersion = AntennoApplication.Current.PackageManager.GetPackageInfo(AntennoApplication.Current.PackageName, 0).VersionName;
