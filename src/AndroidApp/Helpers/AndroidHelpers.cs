@@ -140,7 +140,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
         /// </summary>
         public static async Task<Android.Graphics.Bitmap> LoadAndResizeBitmapAsync(this Android.Net.Uri uri, ContentResolver contentResolver)
         {
-            int width = 100;
+            int targetSize = 100;
             Stream input = null;
             Android.Graphics.Bitmap resizedBitmap = null;
 
@@ -155,20 +155,20 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 input.Close();
 
                 int height = options.OutHeight;
-                int resizeWidth = options.OutWidth;
+                int imageWidth = options.OutWidth;
                 int scale = 1;
 
                 // The target is 100 pixels on the shorter side. Integer division floors the
                 // factor: a 4000x3000 image gives 3000 / 100 = 30.
-                if (height > width || resizeWidth > width)
+                if (height > targetSize || imageWidth > targetSize)
                 {
-                    if (resizeWidth > height)
+                    if (imageWidth > height)
                     {
-                        scale = height / width;
+                        scale = height / targetSize;
                     }
                     else
                     {
-                        scale = resizeWidth / width;
+                        scale = imageWidth / targetSize;
                     }
                 }
 
@@ -369,7 +369,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
             // never overwritten.
             if (string.IsNullOrEmpty(viewModel.AddressText) && viewModel.Lat != null && viewModel.Lng != null)
             {
-                var _ = Task.Run(async () =>
+                var geocodeTask = Task.Run(async () =>
                 {
                     try
                     {
@@ -443,7 +443,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 // Waiting here makes result valid on return; calling from the UI thread holds it
                 // until geocoding ends, and the text view update then runs after this method
                 // returns.
-                _.Wait();
+                geocodeTask.Wait();
             }
 
             return result;
