@@ -210,9 +210,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
                     {
                         // Full text is taken without style spans; a null full text becomes a null
                         // value and shows as empty.
-                        var addresses = findAutocompletePredictionsResponse.AutocompletePredictions.Select(x => new KeyValuePair<string, string>(x.PlaceId, x.GetFullText(null)?.ToString())).ToList();
-
-                        return addresses;
+                        return findAutocompletePredictionsResponse.AutocompletePredictions.Select(x => new KeyValuePair<string, string>(x.PlaceId, x.GetFullText(null)?.ToString())).ToList();
                     }
                 }
 

@@ -68,9 +68,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
         public IContentItemSummaryViewModel GetContentItemSummaryViewModel(long contentItemId)
         {
             // Searches all items, not just the filtered ones, so a hidden item can still be found.
-            var contentItemSummaryViewModel = SummaryViewItems.Where(i => i.SummaryItemId == contentItemId).FirstOrDefault();
-            
-            return contentItemSummaryViewModel;
+            return SummaryViewItems.Where(i => i.SummaryItemId == contentItemId).FirstOrDefault();
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

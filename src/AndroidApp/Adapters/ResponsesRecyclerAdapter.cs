@@ -55,8 +55,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
       {
          View itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.report_response_recycler_view_item_layout, parent, false);
 
-         var viewHolder = new ResponseRecyclerItemViewHolder(itemView);
-         return viewHolder;
+         return new ResponseRecyclerItemViewHolder(itemView);
       }
    }
 }

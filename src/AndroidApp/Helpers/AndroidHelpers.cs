@@ -297,8 +297,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 bitmapData = stream.ToArray();
             }
 
-            var answerStream = new MemoryStream(bitmapData);
-            return answerStream;
+            return new MemoryStream(bitmapData);
         }
 
         /// <summary>
@@ -308,7 +307,6 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
         private static Android.Graphics.Bitmap RotateImage(Android.Graphics.Bitmap sourceBitmap, Android.Net.Uri uri, ContentResolver contentResolver)
         {
             Stream input = null;
-            Android.Graphics.Bitmap rotatedBitmapAnswer = null;
 
             try
             {
@@ -336,8 +334,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
                 matrix.PostRotate(rotationAngle);
                 // Even at angle 0 a new bitmap is created, so callers always get a separate object
                 // on success.
-                rotatedBitmapAnswer = Android.Graphics.Bitmap.CreateBitmap(sourceBitmap, 0, 0, sourceBitmap.Width, sourceBitmap.Height, matrix, true);
-                return rotatedBitmapAnswer;
+                return Android.Graphics.Bitmap.CreateBitmap(sourceBitmap, 0, 0, sourceBitmap.Width, sourceBitmap.Height, matrix, true);
             }
             catch (Exception e)
             {
