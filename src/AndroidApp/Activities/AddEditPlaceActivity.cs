@@ -82,7 +82,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Activities
             // the action is in progress; the save path re-enables it through
             // EnableDisableSaveButton.
             item.SetEnabled(false);
-            item.Icon?.SetAlpha(130);
+            item.Icon?.SetAlpha(AndroidConstants.AlphaDisabled);
 
             switch (item.ItemId)
             {
@@ -90,7 +90,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Activities
                 case Android.Resource.Id.Home:
                     CancelAndFinish();
                     item.SetEnabled(true);
-                    item.Icon?.SetAlpha(255);
+                    item.Icon?.SetAlpha(AndroidConstants.AlphaEnabled);
                     return true;
                 // save button in action bar
                 case Resource.Id.menu_action_save_place:
@@ -383,7 +383,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Activities
                     savePlaceMenuItem.SetEnabled(enable);
 
                     // A disabled save button is dimmed as a tapped menu item is.
-                    savePlaceMenuItem.Icon?.SetAlpha(enable ? 255 : 130);
+                    savePlaceMenuItem.Icon?.SetAlpha(enable ? AndroidConstants.AlphaEnabled : AndroidConstants.AlphaDisabled);
                 });
             }
 

@@ -9,6 +9,7 @@ using Android.Widget;
 using AndroidX.RecyclerView;
 using AndroidX.RecyclerView.Widget;
 using Selvavan.Antenno.Mobile.AndroidApp.Adapters.ViewHolders;
+using Selvavan.Antenno.Mobile.AndroidApp.Helpers;
 using Selvavan.Antenno.Mobile.Shared;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.ViewModels;
@@ -88,16 +89,16 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Adapters
                 ShowPlaceNames(summaryViewItem, viewHolder);
                 RetrieveProviderLogo(summaryViewItem, viewHolder);
 
-                var alpha = 255;
-                var textAlpha = 1.0f;
+                var alpha = AndroidConstants.AlphaEnabled;
+                var textAlpha = AndroidConstants.TextAlphaEnabled;
 
                 // Buttons are only dimmed, not disabled; the click handlers still fire.
                 if ((!_deviceManager.IsOnline) || (_deviceManager.CurrentConfigProfile.AppVersionIsTooOld))
                 {
-                    alpha = 80;
+                    alpha = AndroidConstants.AlphaDisabledOnWhite;
                     // Matches the image alpha: 80 on the 0-255 scale is 80 / 255 = 0.3137 on the
                     // 0-1 scale.
-                    textAlpha = 0.3137255f; // 80 / 255
+                    textAlpha = AndroidConstants.TextAlphaDisabledOnWhite;
                 }
 
                 viewHolder.DeleteButton.SetAlpha(alpha);
