@@ -122,10 +122,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                 AndroidHelpers.RunAsBackwardCompatible(() =>
                 {
                     Android.App.ActivityOptions options = Android.App.ActivityOptions.MakeSceneTransitionAnimation(Activity);
-                    Activity.StartActivityForResult(intent, 999, options.ToBundle());
+                    Activity.StartActivityForResult(intent, AndroidConstants.AddEditPlaceRequestCode, options.ToBundle());
                 }, () =>
                 {
-                    Activity.StartActivityForResult(intent, 999);
+                    Activity.StartActivityForResult(intent, AndroidConstants.AddEditPlaceRequestCode);
                 }, BuildVersionCodes.Lollipop);
             };
 
@@ -293,7 +293,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
             // ClearTop and SingleTop reuse an existing detail activity rather than stacking
             // another copy. The id is passed as a string, so the detail activity must parse it.
             intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
-            Activity.StartActivityForResult(intent, 998);
+            Activity.StartActivityForResult(intent, AndroidConstants.ViewContentItemRequestCode);
         }
 
         private void ContentItemRecyclerViewOnItemDelete(long contentItemId)

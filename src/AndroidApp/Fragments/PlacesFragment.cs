@@ -85,10 +85,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                 // version check changes nothing here.
                 AndroidHelpers.RunAsBackwardCompatible(() =>
                 {
-                    Activity.StartActivityForResult(addEditPlaceIntent, 999);
+                    Activity.StartActivityForResult(addEditPlaceIntent, AndroidConstants.AddEditPlaceRequestCode);
                 }, () =>
                 {
-                    Activity.StartActivityForResult(addEditPlaceIntent, 999);
+                    Activity.StartActivityForResult(addEditPlaceIntent, AndroidConstants.AddEditPlaceRequestCode);
                 }, BuildVersionCodes.Lollipop);
             };
 
@@ -201,10 +201,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
 
                 AndroidHelpers.RunAsBackwardCompatible(() =>
                 {
-                    Activity.StartActivityForResult(addEditPlaceIntent, 999);
+                    Activity.StartActivityForResult(addEditPlaceIntent, AndroidConstants.AddEditPlaceRequestCode);
                 }, () =>
                 {
-                    Activity.StartActivityForResult(addEditPlaceIntent, 999);
+                    Activity.StartActivityForResult(addEditPlaceIntent, AndroidConstants.AddEditPlaceRequestCode);
                 }, BuildVersionCodes.Lollipop);
             }
         }

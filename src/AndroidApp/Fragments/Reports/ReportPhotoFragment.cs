@@ -404,7 +404,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 					{
 						// Request code 1 (camera) and code 2 (storage) must match the cases in
 						// OnRequestPermissionsResult.
-						RequestPermissions(AndroidConstants.Camera_Permissions, 1);
+						RequestPermissions(AndroidConstants.Camera_Permissions, AndroidConstants.CameraPermissionRequestId);
 					}
 					else
 					{
@@ -415,7 +415,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 				{
 					if (ContextCompat.CheckSelfPermission(Activity, Manifest.Permission.ReadExternalStorage) != Permission.Granted)
 					{
-						RequestPermissions(AndroidConstants.SelectPhoto_Permissions, 2);
+						RequestPermissions(AndroidConstants.SelectPhoto_Permissions, AndroidConstants.SelectPhotoPermissionRequestId);
 					}
 					else
 					{
@@ -441,7 +441,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 			base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
 			switch (requestCode)
 			{
-				case 1:
+				case AndroidConstants.CameraPermissionRequestId:
 					{
 						// Only the first result is checked, so the first permission in the
 						// requested array is the one that decides; an interrupted request has none.
@@ -456,7 +456,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 						}
 						break;
 					}
-				case 2:
+				case AndroidConstants.SelectPhotoPermissionRequestId:
 					{
 						if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
 						{
@@ -489,7 +489,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 				Console.WriteLine("ReportPhotoFragment: StartActivityForResult: Camera");
 				// Started from the activity, so codes 994 and 995 are received by the activity,
 				// not by this fragment.
-				Activity.StartActivityForResult(intent, 994);
+				Activity.StartActivityForResult(intent, AndroidConstants.TakePhotoRequestCode);
 			}
 			catch (Exception ex)
 			{
@@ -515,7 +515,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 
 			intent.SetType("image/*");
 			Console.WriteLine("ReportPhotoFragment: StartActivityForResult: ImageChooser");
-			Activity.StartActivityForResult(Intent.CreateChooser(intent, "Select Picture"), 995);
+			Activity.StartActivityForResult(Intent.CreateChooser(intent, "Select Picture"), AndroidConstants.SelectImageRequestCode);
 		}
 
 

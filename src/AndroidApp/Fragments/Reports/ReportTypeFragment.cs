@@ -110,7 +110,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             intent.AddFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop | ActivityFlags.ClearTask);
             // The result for request code 996 is handled by the hosting activity, not by this
             // fragment.
-            Activity.StartActivityForResult(intent, 996);
+            Activity.StartActivityForResult(intent, AndroidConstants.ReportTypeSelectionRequestCode);
         }
 
         /// <summary>
