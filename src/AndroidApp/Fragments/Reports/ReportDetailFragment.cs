@@ -94,7 +94,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             _reportDetailAddressTextView = view.FindViewById<TextView>(Resource.Id.reportDetailAddressTextView);
             //Only display the address when we have an address, and we are roughly similar to the drop location (20m)
 
-            if (ViewModel.LocationDistance != null && ViewModel.LocationDistance <= 20)
+            if (ViewModel.LocationDistance != null && ViewModel.LocationDistance <= CommonConstants.Validations.ReportClearAddress_MaxDistance)
             {
                 _reportDetailAddressTextView.Text = ViewModel.AddressTextWithoutCountry;
                 _reportDetailAddressTextView.Visibility = ViewStates.Visible;

@@ -517,7 +517,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             // placeholder for the source is shown instead. For example, 35 m from a map tap shows
             // the map-location placeholder. An entered address leaves the text as it is. At
             // exactly 20 m or less, or when no distance is known, the address is shown.
-            if (locationDistance != null && locationDistance > 20)
+            if (locationDistance != null && locationDistance > CommonConstants.Validations.ReportClearAddress_MaxDistance)
             {
                 switch (locationSource)
                 {

@@ -170,7 +170,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             _sendReportLocation = rootView.FindViewById<TextView>(Resource.Id.sendReportLocation);
             // The address is shown only when the stored location distance is known and at most 20;
             // otherwise the line is hidden.
-            if (ViewModel.LocationDistance != null && ViewModel.LocationDistance.Value <= 20)
+            if (ViewModel.LocationDistance != null && ViewModel.LocationDistance.Value <= CommonConstants.Validations.ReportClearAddress_MaxDistance)
             {
                 _sendReportLocation.Text = ViewModel.AddressTextWithoutCountry;
                 _sendReportLocation.Visibility = ViewStates.Visible;
