@@ -328,7 +328,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             var firstTimeUse = false;
             // Below API 23, permissions are granted at install, so the location layer is enabled
             // without a check.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 firstTimeUse = Context.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) == Permission.Granted;
             }
