@@ -593,7 +593,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 				_imageViews[x].RequestLayout();
 			}
 			// Three is the maximum. At three photos the add button is disabled and greyed out.
-			if (_selectedImageItems.Count < 3)
+			if (_selectedImageItems.Count < CommonConstants.Validations.ReportPhoto_MaxCount)
 			{
 				_addPhotoButton.Enabled = true;
 				_addPhotoButton.SetBackgroundColor(new Color(ContextCompat.GetColor(Android.App.Application.Context, Resource.Color.antenno_yellow)));
