@@ -228,7 +228,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                         {
                             // The adapter is created once and later refreshed through
                             // UpdateDataSet, keeping the same recycler view binding.
-                            contentItemRecyclerAdapter = new ContentItemRecyclerAdapter((AndroidX.AppCompat.App.AppCompatActivity)Activity, ViewModel.AllContentItems,
+                            contentItemRecyclerAdapter = new ContentItemRecyclerAdapter(Activity, ViewModel.AllContentItems,
                                 ContentItemRecyclerViewOnItemClick, ContentItemRecyclerViewOnItemDelete, ContentItemRecyclerViewOnItemRefineTopic, ThankContentItem, ShareContentItem);
                             contentItemsRecyclerView.SetAdapter(contentItemRecyclerAdapter);
                             contentItemsRecyclerView.SetLayoutManager(contentItemsRecyclerViewLayoutManager);

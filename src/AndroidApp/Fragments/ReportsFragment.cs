@@ -109,10 +109,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                 {
                     ActivityOptions options =
                         ActivityOptions.MakeSceneTransitionAnimation(Activity);
-                    Activity.StartActivityForResult(addEditPlaceIntent, (int)ActivityRequestCodes.AddEditPlaceRequestCode, options.ToBundle());
+                    Activity.StartActivityForResult(addEditPlaceIntent, ActivityRequestCodes.AddEditPlaceRequestCode, options.ToBundle());
                 }, () =>
                 {
-                    Activity.StartActivityForResult(addEditPlaceIntent, (int)ActivityRequestCodes.AddEditPlaceRequestCode);
+                    Activity.StartActivityForResult(addEditPlaceIntent, ActivityRequestCodes.AddEditPlaceRequestCode);
                 }, BuildVersionCodes.Lollipop);
             };
             _broadCastReceiver = new ReportDataChangeBroadcastReceiver(this);
@@ -129,7 +129,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                 byte[] issueReportTypesArray = _availableReportTypes.ToByteArray();
                 reportProgressIntent.PutExtra(IntentKeys.AvailableIssueReportTypesBundleKey, issueReportTypesArray);
 
-                Activity.StartActivityForResult(reportProgressIntent, (int)ActivityRequestCodes.AddEditReportRequestCode);
+                Activity.StartActivityForResult(reportProgressIntent, ActivityRequestCodes.AddEditReportRequestCode);
             };
 
             // Reload the report types if necessary
@@ -309,7 +309,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                         // layout manager from being set again on every refresh.
                         if (_reportsRecyclerAdapter == null)
                         {
-                                _reportsRecyclerAdapter = new ReportsRecyclerAdapter((AndroidX.AppCompat.App.AppCompatActivity)Activity, _fragmentView,
+                                _reportsRecyclerAdapter = new ReportsRecyclerAdapter(Activity, _fragmentView,
                                     ViewModel.AllReports,
                                     ReportsRecyclerViewOnItemClick, ReportsRecyclerViewOnItemDelete);
                             _reportsRecyclerView.SetAdapter(_reportsRecyclerAdapter);
@@ -412,12 +412,12 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
             if (ViewModel.GetReport(issueReportId).IsDraft)
             {
                 reportItemIntent = new Intent(Activity, typeof(ReportProgressActivity));
-                requestCode = (int)ActivityRequestCodes.AddEditReportRequestCode;
+                requestCode = ActivityRequestCodes.AddEditReportRequestCode;
             }
             else
             {
                 reportItemIntent = new Intent(Activity, typeof(SubmittedReportActivity));
-                requestCode = (int)ActivityRequestCodes.SubmittedReportRequestCode;
+                requestCode = ActivityRequestCodes.SubmittedReportRequestCode;
             }
 
             if (reportItemIntent != null)

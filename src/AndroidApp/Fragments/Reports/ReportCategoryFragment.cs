@@ -54,7 +54,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             _trackingService = BootStrapper.Resolve<ITrackingService>();
 
             //Update the title
-            ((AppCompatActivity)Activity).SupportActionBar.Title = "Choose a category";
+            Activity.SupportActionBar.Title = "Choose a category";
             UpdateView();
 
             return view;
@@ -87,7 +87,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                     // empty.
                     if (_uniqueCategories != null)
                     {
-                        _reportCategoryRecyclerAdapter = new ReportCategoryRecyclerAdapter((AppCompatActivity)Activity, _uniqueCategories, ItemClicked);
+                        _reportCategoryRecyclerAdapter = new ReportCategoryRecyclerAdapter(Activity, _uniqueCategories, ItemClicked);
                         _reportCategoryRecyclerView.SetAdapter(_reportCategoryRecyclerAdapter);
                         _reportCategoryRecyclerView.SetLayoutManager(_reportCategoryRecyclerViewLayoutManager);
                     }

@@ -92,7 +92,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             // selected earlier is replaced by the view model's current value.
             Activity.RunOnUiThread(() =>
             {
-                _reportTypeRecyclerAdapter = new ReportTypeRecyclerAdapter(Activity as AppCompatActivity, ViewModel.IssueReportType, RowItemClicked);
+                _reportTypeRecyclerAdapter = new ReportTypeRecyclerAdapter(Activity, ViewModel.IssueReportType, RowItemClicked);
                 _reportTypeRecyclerView.HasFixedSize = true;
                 _reportTypeRecyclerView.SetAdapter(_reportTypeRecyclerAdapter);
                 _reportTypeRecyclerView.SetLayoutManager(_reportTypeRecyclerViewLayoutManager);

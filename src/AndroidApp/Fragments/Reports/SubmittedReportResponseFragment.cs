@@ -110,7 +110,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
         private void InitialiseViews()
         {
             EmptyStateLayout = view.FindViewById<LinearLayout>(Resource.Id.NoReportsLayout);
-            ((View)EmptyStateLayout).Visibility = ViewModel.IssueReportResponses.Count > 0 ? ViewStates.Gone : ViewStates.Visible;
+            EmptyStateLayout.Visibility = ViewModel.IssueReportResponses.Count > 0 ? ViewStates.Gone : ViewStates.Visible;
 
             NoResponseTextView1 = view.FindViewById<TextView>(Resource.Id.NoResponseTextView1);
             NoResponseTextView1.Text = CommonConstants.Messages.NoResponseText1;
@@ -132,7 +132,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 
             ResponseRecyclerView.SetAdapter(ResponseRecyclerAdapter);
 
-            ((View)ResponseRecyclerView).Visibility = ViewModel.IssueReportResponses.Count > 0 ? ViewStates.Visible : ViewStates.Gone;
+            ResponseRecyclerView.Visibility = ViewModel.IssueReportResponses.Count > 0 ? ViewStates.Visible : ViewStates.Gone;
         }
 
         private void InitialiseInstances()
