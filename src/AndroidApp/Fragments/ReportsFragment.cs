@@ -537,7 +537,6 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
             {
                 try
                 {
-                    var unreceivedResponses =
                         await  _issueReportManager.GetAndSaveIssueReportResponses();
                         await ViewModel.LoadViewModelData();                   
                 }

@@ -615,7 +615,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             // reference to the fragment until the task completes.
             var stuff = new ReportFetchPlaceDelegate(this);
 
-            var something = _placesClient.FetchPlace(request)
+            _placesClient.FetchPlace(request)
                                          .AddOnSuccessListener(stuff).AddOnFailureListener(stuff);
         }
 
