@@ -144,9 +144,9 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             lat = lat ?? -36.846721;
             lng = lng ?? 174.754382;
 
-            var lochbody = new LatLng((double) lat,
+            var cameraTarget = new LatLng((double) lat,
                                       (double) lng);
-            var camPos = new CameraPosition(lochbody,
+            var camPos = new CameraPosition(cameraTarget,
                                             CameraZoom, 0,
                                             0);
 
@@ -225,11 +225,11 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
         private void ReportLocationCoordinatorLayout_Touch(object sender, View.TouchEventArgs e)
         {
             // The keyboard is hidden only when a view holds focus.
-            var currentActivity = Activity.CurrentFocus;
-            if (currentActivity != null)
+            var currentFocus = Activity.CurrentFocus;
+            if (currentFocus != null)
             {
                 var service = (InputMethodManager) Activity.GetSystemService(Context.InputMethodService);
-                service.HideSoftInputFromWindow(currentActivity.WindowToken, 0);
+                service.HideSoftInputFromWindow(currentFocus.WindowToken, 0);
             }
 
         }
@@ -325,21 +325,21 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
         public void OnMapReady(GoogleMap map)
         {
             _map = map;
-            var firstTimeUse = false;
+            var hasLocationPermission = false;
             // Below API 23, permissions are granted at install, so the location layer is enabled
             // without a check.
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
-                firstTimeUse = Context.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) == Permission.Granted;
+                hasLocationPermission = Context.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) == Permission.Granted;
             }
             else
             {
-                firstTimeUse = true;
+                hasLocationPermission = true;
             }
 
 
-            _map.MyLocationEnabled = firstTimeUse;
-            _map.UiSettings.MyLocationButtonEnabled = firstTimeUse;
+            _map.MyLocationEnabled = hasLocationPermission;
+            _map.UiSettings.MyLocationButtonEnabled = hasLocationPermission;
             _map.UiSettings.MapToolbarEnabled = false;
 
             _map.MyLocationButtonClick +=UseCurrentLocation_Click;
@@ -613,10 +613,10 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 
             // The Java listener forwards both outcomes to this fragment. It holds a strong
             // reference to the fragment until the task completes.
-            var stuff = new ReportFetchPlaceDelegate(this);
+            var fetchPlaceListener = new ReportFetchPlaceDelegate(this);
 
             _placesClient.FetchPlace(request)
-                                         .AddOnSuccessListener(stuff).AddOnFailureListener(stuff);
+                                         .AddOnSuccessListener(fetchPlaceListener).AddOnFailureListener(fetchPlaceListener);
         }
 
         public void FetchPlaceOnFailure(Java.Lang.Exception e)
