@@ -484,8 +484,8 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 				activity.PhotoFragmentFile = new Java.IO.File(chosenDir.Path + "/" + $"{System.Guid.NewGuid()}.jpg");
 				// The authority string must match the FileProvider declared in the manifest.
 				// Otherwise GetUriForFile throws, which the catch below reports as a camera error.
-				Android.Net.Uri photoUrii = FileProvider.GetUriForFile(Activity.ApplicationContext, "nz.co.selvavan.antenno.android.fileprovider", activity.PhotoFragmentFile);
-				intent.PutExtra("output", photoUrii);
+				Android.Net.Uri photoUri = FileProvider.GetUriForFile(Activity.ApplicationContext, "nz.co.selvavan.antenno.android.fileprovider", activity.PhotoFragmentFile);
+				intent.PutExtra("output", photoUri);
 				Console.WriteLine("ReportPhotoFragment: StartActivityForResult: Camera");
 				// Started from the activity, so codes 994 and 995 are received by the activity,
 				// not by this fragment.
