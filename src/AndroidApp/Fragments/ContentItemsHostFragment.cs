@@ -53,7 +53,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
         /// try to register it; OnPause resets it after unregistering.
         /// </summary>
         private bool isReceiverRegistered;
-        private BroadcastReceiver mRegistrationBroadcastReceiver;
+        private BroadcastReceiver dataChangeBroadcastReceiver;
         private Color accentColour;
         private IDeviceManager _deviceManager;
 
@@ -130,7 +130,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
             };
 
             //view for broadcast listener
-            mRegistrationBroadcastReceiver = new DataChangeBroadcastReceiver(this);
+            dataChangeBroadcastReceiver = new DataChangeBroadcastReceiver(this);
             // Registered here as well as in OnResume; the flag makes the second call a no-op until
             // OnPause unregisters.
             RegisterDataChangeBroadcastReceiver();
@@ -200,7 +200,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
         {
             base.OnPause();
             ViewModel.OnViewModelDataChanged -= OnViewModelDataChanged;
-            LocalBroadcastManager.GetInstance(Context).UnregisterReceiver(mRegistrationBroadcastReceiver);
+            LocalBroadcastManager.GetInstance(Context).UnregisterReceiver(dataChangeBroadcastReceiver);
             // Reset so the next OnResume registers the receiver again.
             isReceiverRegistered = false;
         }
@@ -501,7 +501,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments
                 IntentFilter customFilter = new IntentFilter("NewPostsRetrieved");
 
                 // Now register to receive new posts retrieved
-                LocalBroadcastManager.GetInstance(Context).RegisterReceiver(mRegistrationBroadcastReceiver, customFilter);
+                LocalBroadcastManager.GetInstance(Context).RegisterReceiver(dataChangeBroadcastReceiver, customFilter);
                 isReceiverRegistered = true;
             }
         }

@@ -113,9 +113,9 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
             
             // Report types are matched by category name, not id, and sorted by name before being
             // handed to the next fragment.
-            var issueReports = ViewModel.IssueReportTypes.Where(n => n.ReportTypeCategory == selectedCategory).Select(n => n.ReportType).OrderBy(n => n).ToList();
+            var reportTypes = ViewModel.IssueReportTypes.Where(n => n.ReportTypeCategory == selectedCategory).Select(n => n.ReportType).OrderBy(n => n).ToList();
             var transaction = FragmentManager.BeginTransaction();
-            transaction.Replace(Resource.Id.reportProgressFrameLayout, new ReportTypesFragment(selectedCategory, issueReports),
+            transaction.Replace(Resource.Id.reportProgressFrameLayout, new ReportTypesFragment(selectedCategory, reportTypes),
                 "ReportTypesFragmentTag");
             // Added to the back stack so Back returns to this category list.
             transaction.AddToBackStack(null);

@@ -30,7 +30,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
     /// </summary>
     public class ReportTypesFragment : AndroidX.Fragment.App.Fragment
     {
-        private CoordinatorLayout _reportCategoryCoordinatorLayout;
+        private CoordinatorLayout _reportTypesCoordinatorLayout;
         private RecyclerView _reportTypesRecyclerView;
         private ReportTypesRecyclerAdapter _reportTypesRecyclerAdapter;
         private RecyclerView.LayoutManager _reportTypesRecyclerViewLayoutManager;
@@ -78,7 +78,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
 
             var rootView = inflater.Inflate(Resource.Layout.report_types_fragment, container, false);
             
-            _reportCategoryCoordinatorLayout = rootView.FindViewById<CoordinatorLayout>(Resource.Id.reportTypesCoordinatorLayout);
+            _reportTypesCoordinatorLayout = rootView.FindViewById<CoordinatorLayout>(Resource.Id.reportTypesCoordinatorLayout);
             _reportTypesRecyclerView = rootView.FindViewById<RecyclerView>(Resource.Id.reportTypesRecyclerView);
             _reportTypesRecyclerViewLayoutManager = new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false);
             ((AppCompatActivity)Activity).SupportActionBar.Title = "Choose a report type";

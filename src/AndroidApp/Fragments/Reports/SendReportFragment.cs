@@ -263,19 +263,19 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                 if (!providerLogoSet)
                 {
                     // If file is not present in image set, download it
-                    var logosFolderLocationToUpload = _deviceManager.CurrentConfigProfile.LogosUri;
-                    if (logosFolderLocationToUpload != null && currentLogoFilename != null)
+                    var logoUrl = _deviceManager.CurrentConfigProfile.LogosUri;
+                    if (logoUrl != null && currentLogoFilename != null)
                     {
                         // Builds the URL as folder + "/" + file name, so the folder is expected
                         // without a trailing slash.
-                        logosFolderLocationToUpload = logosFolderLocationToUpload + "/" + currentLogoFilename;
+                        logoUrl = logoUrl + "/" + currentLogoFilename;
 
                         // Clears any earlier image before the download starts, so a stale logo is
                         // never shown while the new one loads.
                         _providerLogoImageView.SetImageResource(0);
 
                         ImageService.Instance.LoadUrl(
-                            logosFolderLocationToUpload).DownSampleInDip(180, 80, false).Success((imageInfo, loadingResult) =>
+                            logoUrl).DownSampleInDip(180, 80, false).Success((imageInfo, loadingResult) =>
                         {
                             var providerLogo = new ProviderLogo
                             {
