@@ -51,7 +51,7 @@ namespace Selvavan.Antenno.Mobile.Shared
             builder.RegisterType<IssueReportManager>().As<IIssueReportManager>().SingleInstance();
 
             //View Models as Singleton pattern.
-            builder.RegisterType<Shared.ViewModels.ContentItemsesViewModel>().As<IContentItemsViewModel>().SingleInstance();
+            builder.RegisterType<Shared.ViewModels.ContentItemsViewModel>().As<IContentItemsViewModel>().SingleInstance();
             // View models registered as singletons keep their state between screens that resolve
             // the same interface.
             builder.RegisterType<Shared.ViewModels.ContentItemDetailViewModel>().As<IContentItemDetailViewModel>().SingleInstance();

@@ -17,11 +17,11 @@ namespace Selvavan.Antenno.Mobile.Shared.ViewModels
     /// Feed view model. AllContentItems stays null until LoadViewModelData has run, so the other
     /// members assume it has been called first.
     /// </summary>
-    public class ContentItemsesViewModel : BaseViewModel, IContentItemsViewModel
+    public class ContentItemsViewModel : BaseViewModel, IContentItemsViewModel
     {
         public event EventHandler OnViewModelDataChanged;
         public event EventHandler OnViewModelErrorsChanged;
-        public ContentItemsesViewModel(IDeviceManager deviceManager, IAntennoRepository antennoRepository, ILoggingManager loggingManager) : base(deviceManager, antennoRepository, loggingManager)
+        public ContentItemsViewModel(IDeviceManager deviceManager, IAntennoRepository antennoRepository, ILoggingManager loggingManager) : base(deviceManager, antennoRepository, loggingManager)
         {
 
         }
