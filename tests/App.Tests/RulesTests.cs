@@ -66,7 +66,7 @@ public class RulesTests
         profile.ServerToken = "stale";
         var mark = _app.ServerLog.Length;
 
-        var types = await BootStrapper.Resolve<IIssueReportService>().GetGetIssueReportTypes();
+        var types = await BootStrapper.Resolve<IIssueReportService>().GetIssueReportTypes();
 
         Assert.NotNull(types);
         Assert.NotEqual("stale", profile.ServerToken);
@@ -90,7 +90,7 @@ public class RulesTests
         listener.Stop();
         try
         {
-            await Assert.ThrowsAsync<ApiConnectionException>(() => BootStrapper.Resolve<IIssueReportService>().GetGetIssueReportTypes());
+            await Assert.ThrowsAsync<ApiConnectionException>(() => BootStrapper.Resolve<IIssueReportService>().GetIssueReportTypes());
             Assert.False(deviceManager.IsOnline);
 
             var place = BootStrapper.Resolve<IAddEditPlaceViewModel>();

@@ -294,7 +294,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
 
         public async Task RegisterGcmToken(IDevice device)
         {
-            await BootStrapper.Resolve<IConfigProfileService>().RegisterRegisterGcmToken(device);
+            await BootStrapper.Resolve<IConfigProfileService>().RegisterGcmToken(device);
             // The flag is set only after the server call succeeds. Setting GcmToken on Device
             // clears it again.
             device.TokenSavedToServer = true;

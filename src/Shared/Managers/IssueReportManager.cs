@@ -146,8 +146,8 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
         /// <returns>The and save issue report types.</returns>
         public async Task<List<IIssueReportType>> GetAndSaveIssueReportTypes()
         {
-            //GetGetIssueReportTypes - gets all. 
-            var response = await _issueReportService.GetGetIssueReportTypes();
+            //GetIssueReportTypes - gets all. 
+            var response = await _issueReportService.GetIssueReportTypes();
 
             // Replaces, not merges, the saved types, so types the server no longer returns are
             // dropped locally.
@@ -218,7 +218,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
                     } 
                     else if (localIssueReportResponse.HasResponseRead)
                     {
-                        await _issueReportService.ViewdIssueReportResponses(new List<long> { irr.IssueReportResponseId });
+                        await _issueReportService.ViewedIssueReportResponses(new List<long> { irr.IssueReportResponseId });
                     }
                 }
 

@@ -20,7 +20,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
         /// <summary>
         /// The device is PUT to the config profile API so the server stores its push token.
         /// </summary>
-        public async Task RegisterRegisterGcmToken(IDevice device)
+        public async Task RegisterGcmToken(IDevice device)
         {
             var uri = BootStrapper.Resolve<IDeviceManager>().CurrentConfigProfile.ConfigureProfileApiUri + "/" + "notificationToken";
             await PutRequest(uri, device);

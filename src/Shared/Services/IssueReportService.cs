@@ -19,7 +19,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
         {
         }
 
-        public async Task<List<IIssueReportType>> GetGetIssueReportTypes()
+        public async Task<List<IIssueReportType>> GetIssueReportTypes()
         {
             var configProfileId = currentConfigProfile.ConfigProfileId;
             // Each read of currentConfigProfile resolves the device manager again. The id and the
@@ -120,7 +120,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
             return JsonConvert.DeserializeObject<long>(response, Configuration.JsonSettings);
         }
 
-        public async Task<long> ViewdIssueReportResponses(List<long> issueReportResponseIds)
+        public async Task<long> ViewedIssueReportResponses(List<long> issueReportResponseIds)
         {
             var configProfileId = currentConfigProfile.ConfigProfileId;
             var uri = $"{currentConfigProfile.ApiBaseUri}/profile/{configProfileId}/issueReportsResponse/viewed";

@@ -231,7 +231,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Fragments.Reports
                     if (irrs.Count > 0)
                     {
                         //Make call to server to put in read flags.
-                        await issueReportService.ViewdIssueReportResponses(irrs.Select(x => x.IssueReportResponseId).ToList());
+                        await issueReportService.ViewedIssueReportResponses(irrs.Select(x => x.IssueReportResponseId).ToList());
 
                         //Set local DB response record as set on server.
                         foreach (var x in irrs)

@@ -6,7 +6,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Interfaces.Services;
 public interface IConfigProfileService
 {
     Task<IConfigProfile> RegisterNewConfigProfile(string configProfileUri, IDevice device);
-    Task RegisterRegisterGcmToken(IDevice device);
+    Task RegisterGcmToken(IDevice device);
     Task UpdateMobileDeviceInfo(string mobileDeviceInfo);
     /// <summary>
     /// IsAlive is synchronous and returns nothing, so a caller cannot await it or check its

@@ -7,7 +7,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Interfaces.Services;
 
 public interface IIssueReportService
 {
-    Task<List<IIssueReportType>> GetGetIssueReportTypes();
+    Task<List<IIssueReportType>> GetIssueReportTypes();
     /// <summary>
     /// Sends one photo per call, keyed by the long report id.
     /// </summary>
@@ -24,5 +24,5 @@ public interface IIssueReportService
     /// Received and viewed states are reported in separate calls, each for a list of response ids.
     /// </summary>
     Task<long> ReceivedIssueReportResponses(List<long> issueReportResponseIds);
-    Task<long> ViewdIssueReportResponses(List<long> issueReportResponseIds);
+    Task<long> ViewedIssueReportResponses(List<long> issueReportResponseIds);
 }
