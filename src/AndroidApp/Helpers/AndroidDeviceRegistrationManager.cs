@@ -52,7 +52,7 @@ namespace Selvavan.Antenno.Mobile.AndroidApp.Helpers
 
                 var deviceManager = BootStrapper.Resolve<IDeviceManager>();
                 await deviceManager.RegisterConfigProfile(configProfileUri: serviceUrl, applicationName: applicationName, applicationVersion: applicationVersion, 
-                    mobileOzVersion: releaseVersion, deviceIdentifier: gcmToken, mobileInfo: deviceDescription, logExceptions: logException);
+                    mobileOsVersion: releaseVersion, deviceIdentifier: gcmToken, mobileInfo: deviceDescription, logExceptions: logException);
                 // Marked before the token update so a failure sending the token does not undo a
                 // completed profile registration.
                 HaveRegistered = true;

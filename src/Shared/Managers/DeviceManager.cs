@@ -173,13 +173,13 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
             return string.Format("Device Id: {0} - OS Version: {1}  - App Version: {2}", device.DeviceId, device.MobileOsVersion, device.AppVersion);
         }
 
-        public async Task RegisterConfigProfile(string configProfileUri, string applicationName, string applicationVersion, string mobileOzVersion, string deviceIdentifier, string mobileInfo, bool logExceptions)
+        public async Task RegisterConfigProfile(string configProfileUri, string applicationName, string applicationVersion, string mobileOsVersion, string deviceIdentifier, string mobileInfo, bool logExceptions)
         {
             // The cast assumes CurrentDevice is the concrete Device type. The fields set below are
             // kept in memory even if registration fails.
             Device device = (Device)CurrentDevice;
             device.MobileOs = PlatformType.Android;
-            device.MobileOsVersion = mobileOzVersion;
+            device.MobileOsVersion = mobileOsVersion;
             device.DeviceUniqueIdentifier = deviceIdentifier;
             device.ApplicationName = applicationName;
             device.AppVersion = applicationVersion;

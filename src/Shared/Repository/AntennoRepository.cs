@@ -69,8 +69,8 @@ namespace Selvavan.Antenno.Mobile.Shared.Repository
             // This check uses the blocking GetConfigProfile. Only the presence of a row decides
             // between insert and update. The row's key is never compared with the incoming
             // profile's key.
-            var currentconfigProfile = this.GetConfigProfile();
-            if (currentconfigProfile == null)
+            var currentConfigProfile = this.GetConfigProfile();
+            if (currentConfigProfile == null)
             {
                 return await _databaseConnection.InsertAsync(configProfile);
             }
@@ -190,7 +190,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Repository
             return reportTypes.OfType<IIssueReportType>().ToList();
         }
 
-        public async Task<int> InsertOrUpdateNewLocaton(IPlace newPlace)
+        public async Task<int> InsertOrUpdateNewLocation(IPlace newPlace)
         {
             // A DeviceModified of DateTime.MinValue marks a place that has never been saved on the
             // device. InsertPlace stamps DeviceModified, so any stored place fails this test.

@@ -153,7 +153,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                         ObjectType = objectType,
                         ObjectId = objectId,
                         Activity = trackableActivity.Activity,
-                        ActivityDate = trackableActivity.ActvityDateTime,
+                        ActivityDate = trackableActivity.ActivityDateTime,
                         DeviceId = deviceId,
                         ObjectType2 = trackableActivity.ObjectType2,
                         ObjectId2 = trackableActivity.ObjectId2,

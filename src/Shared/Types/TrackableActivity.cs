@@ -8,7 +8,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Types;
 public class TrackableActivity
 {
     public string Activity { get; set; }
-    public DateTime ActvityDateTime { get; } = DateTime.Now;
+    public DateTime ActivityDateTime { get; } = DateTime.Now;
     public TrackableObjectType? ObjectType2 { get; set; }
     public long? ObjectId2 { get; set; }
 }

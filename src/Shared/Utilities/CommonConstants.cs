@@ -29,7 +29,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Utilities
             public const string ValidationError_AddressInvalidCoordinate = "This address has invalid coordinates";
             public const string ValidationError_PlaceNameMandatory = "A nickname must be entered";
             public const string ValidationError_PlaceNameTooLong = "The nickname must be less than 20 characters";
-            public const string ValidationError_ReportTypeMdandatory = "Report type must be selected";
+            public const string ValidationError_ReportTypeMandatory = "Report type must be selected";
             public const string ValidationError_TooManyReportPhotos = "Too many report photos.";
             public const string ValidationError_ReportLocationMandatory = "Report location must be entered";
             public const string ValidationError_ReportDescriptionMandatory = "Report description must be entered";

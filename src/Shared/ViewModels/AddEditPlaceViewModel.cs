@@ -148,7 +148,7 @@ namespace Selvavan.Antenno.Mobile.Shared.ViewModels
 
                         // The local store takes the place returned by the server rather than the
                         // edited one.
-                        await AntennoRepository.InsertOrUpdateNewLocaton(addedPlace);
+                        await AntennoRepository.InsertOrUpdateNewLocation(addedPlace);
 
                         var deviceManager = BootStrapper.Resolve<IDeviceManager>();
                         var device = deviceManager.CurrentDevice;
@@ -186,7 +186,7 @@ namespace Selvavan.Antenno.Mobile.Shared.ViewModels
                         var renamePlace = new RenamePlace() { PlaceId = place.PlaceId, PlaceName = place.PlaceName };
                         await profileManager.RenamePlace(renamePlace);
                         
-                        await AntennoRepository.InsertOrUpdateNewLocaton(this.place);
+                        await AntennoRepository.InsertOrUpdateNewLocation(this.place);
                         onSuccessAction?.Invoke("Place name changed");
                     }
                     catch (comhub.Shared.Domain.Exceptions.ApiConnectionException) { onFailAction?.Invoke("Could not save changes"); }

@@ -222,7 +222,7 @@ namespace Selvavan.Antenno.Mobile.Shared.ViewModels
 
         public bool ValidateReportType()
         {
-            return IssueReport.IsReportTypeDataValid || Invalid(CommonConstants.Messages.ValidationError_ReportTypeMdandatory);
+            return IssueReport.IsReportTypeDataValid || Invalid(CommonConstants.Messages.ValidationError_ReportTypeMandatory);
         }
 
         public bool ValidatePhotos()

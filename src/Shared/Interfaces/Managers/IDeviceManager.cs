@@ -33,7 +33,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Interfaces.Managers
         /// <summary>
         /// Registers the device with the config endpoint and stores the profile and device locally.
         /// </summary>
-        Task RegisterConfigProfile(string configProfileUri, string applicationName, string applicationVersion, string mobileOzVersion, string deviceIdentifier, string mobileInfo, bool logExceptions);
+        Task RegisterConfigProfile(string configProfileUri, string applicationName, string applicationVersion, string mobileOsVersion, string deviceIdentifier, string mobileInfo, bool logExceptions);
 
         /// <summary>
         /// This method retrieves the GcmToken and checks whether it is different from what is stored in the database,

@@ -26,7 +26,7 @@ public interface IAntennoRepository
     Task<IList<IIssueReportType>> GetAllReportTypes();
     Task<IPlace> GetPlaceById(long placeId);
     Task<ILocation> GetPlaceCoordinates(string locationId);
-    Task<int> InsertOrUpdateNewLocaton(IPlace newPlace);
+    Task<int> InsertOrUpdateNewLocation(IPlace newPlace);
 
     Task<IList<IContentItem>> GetAllContentItems();
     Task<IContentItem> GetContentItemById(long contentItemId);
