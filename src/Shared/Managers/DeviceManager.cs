@@ -264,10 +264,10 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
                 {
                     // Uses the place with the highest PlaceId, which is assumed to be the most
                     // recently added.
-                    IPlace places2 = places.OrderByDescending(p => p.PlaceId).FirstOrDefault();
-                    if (places2 != null && places2.LocationId != null)
+                    IPlace latestPlace = places.OrderByDescending(p => p.PlaceId).FirstOrDefault();
+                    if (latestPlace != null && latestPlace.LocationId != null)
                     {
-                        var location = await _antennoRepository.GetPlaceCoordinates(places2.LocationId);
+                        var location = await _antennoRepository.GetPlaceCoordinates(latestPlace.LocationId);
                         if (location != null && location.Lat.HasValue && location.Lng.HasValue)
                         {
                             device.placeBoundsLat = location.Lat.Value;

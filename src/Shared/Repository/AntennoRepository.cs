@@ -135,17 +135,17 @@ namespace Selvavan.Antenno.Mobile.Shared.Repository
 
         public IDevice GetDevice()
         {
-            IDevice? configProfile = null;
+            IDevice? device = null;
 
             // Task.Run moves the await off the calling thread, so blocking in Wait does not
             // deadlock a thread that the continuation would need.
             var task = System.Threading.Tasks.Task.Run(async () =>
             {
-                configProfile = await GetDeviceAsync();
+                device = await GetDeviceAsync();
             });
             task.Wait();
 
-            return configProfile;
+            return device;
         }
 
         public IConfigProfile? GetConfigProfile()
@@ -174,15 +174,15 @@ namespace Selvavan.Antenno.Mobile.Shared.Repository
 
         public async Task<IList<IDevice>> GetAllDeviceRecords_CH3316()
         {
-            var places = await _databaseConnection.Table<Device>().ToListAsync();
+            var devices = await _databaseConnection.Table<Device>().ToListAsync();
 
-            return places.OfType<IDevice>().ToList();
+            return devices.OfType<IDevice>().ToList();
         }
         public async Task<IList<IConfigProfile?>> GetAllConfigProfileRecords_CH3316()
         {
-            var places = await _databaseConnection.Table<ConfigProfile>().ToListAsync();
+            var configProfiles = await _databaseConnection.Table<ConfigProfile>().ToListAsync();
 
-            return places.OfType<IConfigProfile>().ToList();
+            return configProfiles.OfType<IConfigProfile>().ToList();
         }
         public async Task<IList<IIssueReportType>> GetAllReportTypes()
         {
@@ -259,14 +259,14 @@ namespace Selvavan.Antenno.Mobile.Shared.Repository
 
         public async Task<IContentItem?> GetContentItemById(long contentItemId)
         {
-            var endItem = await _databaseConnection.Table<ContentItem>().Where(i => i.ContentItemId == contentItemId).FirstOrDefaultAsync();
+            var contentItem = await _databaseConnection.Table<ContentItem>().Where(i => i.ContentItemId == contentItemId).FirstOrDefaultAsync();
 
-            if (endItem != null)
+            if (contentItem != null)
             {
-                await PopulateContentItemLocations(endItem);
+                await PopulateContentItemLocations(contentItem);
             }
 
-            return endItem;
+            return contentItem;
         }
 
         public async Task<ConcurrentDictionary<string, ProviderLogo>> GetProviderLogos()

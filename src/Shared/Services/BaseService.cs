@@ -182,16 +182,16 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                 {
                     if (exception is WebException)
                     {
-                        var x = (WebException) exception;
+                        var webException = (WebException) exception;
                         // Only an HTTP error status with a response object reaches the 401 and 505
                         // handling. A protocol error without a response falls through to the
                         // status-range check.
-                        if (x.Status == WebExceptionStatus.ProtocolError && x.Response != null)
+                        if (webException.Status == WebExceptionStatus.ProtocolError && webException.Response != null)
                         {
                             // This cast assumes the response is HTTP, which holds for the http and
                             // https URIs used here.
-                            var y = (HttpWebResponse) x.Response;
-                            if (y.StatusCode == HttpStatusCode.Unauthorized && !_registeringAgain.Value) //401
+                            var httpWebResponse = (HttpWebResponse) webException.Response;
+                            if (httpWebResponse.StatusCode == HttpStatusCode.Unauthorized && !_registeringAgain.Value) //401
                             {
                                 // Maybe it's a stale token: register the ConfigProfile again and retry.
                                 await RegisterNewConfigProfileAgain();
@@ -202,7 +202,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                                 var retryResult = _httpService.SendRequest(uri, method, contentType, serializedData: postData, dataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: false, requestTimeout: requestTimeout).Result;
                                 return retryResult;
                             }
-                            else if (y.StatusCode == HttpStatusCode.HttpVersionNotSupported && !_registeringAgain.Value) //505
+                            else if (httpWebResponse.StatusCode == HttpStatusCode.HttpVersionNotSupported && !_registeringAgain.Value) //505
                             {
                                 // Our API URLs changed - the new configure profile URI is sent in the response body.
                                 // Set that on our current profile and register again.
@@ -210,7 +210,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                                 // The 505 response body is taken as the whole new
                                 // configure-profile URI, and RegisterNewConfigProfileAgain then
                                 // posts the device to it.
-                                using (var reader = new StreamReader(y.GetResponseStream()))
+                                using (var reader = new StreamReader(httpWebResponse.GetResponseStream()))
                                 {
                                     var newConfigureProfileApiUri = reader.ReadToEnd();
                                     configProfile.ConfigureProfileApiUri = newConfigureProfileApiUri;
@@ -228,7 +228,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                             continue;
                         }
                         // Success is 0, so the range check below starts at 1.
-                        uint webExceptionStatus = (uint) x.Status;
+                        uint webExceptionStatus = (uint) webException.Status;
 
                         // Statuses from 1 up to RequestProhibitedByProxy are connection-level
                         // failures. They mark the device offline and turn into an
@@ -239,7 +239,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
                             // Cant contact service.
                             BootStrapper.Resolve<IDeviceManager>().IsOnline = false;
                             var apiConnectionException = new ApiConnectionException("Could not contact the Antenno server.", exception);
-                            apiConnectionException.Status = x.Status;
+                            apiConnectionException.Status = webException.Status;
                             throw apiConnectionException;
                         }             
 

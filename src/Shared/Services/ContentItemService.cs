@@ -42,12 +42,12 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
             var platformDeviceRegistrationManager = BootStrapper.Resolve<IPlatformDeviceRegistrationManager>();
             var appVersion = platformDeviceRegistrationManager.ApplicationVersion;
 
-            var pushData = new Dictionary<string, string>();
-            pushData.Add("appVersion", appVersion);
+            var headers = new Dictionary<string, string>();
+            headers.Add("appVersion", appVersion);
            
             // The false argument is passed positionally to GetRequest, whose parameter meaning is
             // defined outside this file.
-            var contentItems = await GetRequest<List<Domain.Models.ContentItem>>(uri, null, pushData, false);
+            var contentItems = await GetRequest<List<Domain.Models.ContentItem>>(uri, null, headers, false);
             return contentItems.Select(x => (Interfaces.Domain.Models.IContentItem)x).ToList();
         }
         #endregion

@@ -26,9 +26,9 @@ namespace Selvavan.Antenno.Mobile.Shared.Domain.Models
         {
             // XOR of the field hashes keeps the hash consistent with Equals; a null type counts as
             // 0.
-            int hashProductType = CategoryType == null ? 0 : CategoryType.GetHashCode();
-            int hashProductId = CategoryId.GetHashCode();
-            return hashProductType ^ hashProductId;
+            int hashCategoryType = CategoryType == null ? 0 : CategoryType.GetHashCode();
+            int hashCategoryId = CategoryId.GetHashCode();
+            return hashCategoryType ^ hashCategoryId;
         }
     }
 }

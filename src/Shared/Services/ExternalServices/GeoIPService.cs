@@ -11,7 +11,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services.ExternalServices
 {
     public class GeoIPService : BaseService, IGeoIPService
     {
-        static readonly string freegeoipURL = Environment.GetEnvironmentVariable("APP_GEOIP_URI") ?? "https://get.geojs.io/v1/ip/geo.json";
+        static readonly string geoIpUrl = Environment.GetEnvironmentVariable("APP_GEOIP_URI") ?? "https://get.geojs.io/v1/ip/geo.json";
 
         public GeoIPService(IHttpService httpService) : base(httpService)
         {
@@ -21,7 +21,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services.ExternalServices
         {
             try
             {
-                var response = await GetRequest<GeoIPResponse>(freegeoipURL, null, null, true);
+                var response = await GetRequest<GeoIPResponse>(geoIpUrl, null, null, true);
                 // Any magnitude above 999 marks the -1000 sentinel for an unparsable coordinate,
                 // since real values never exceed 180.
                 if ((Math.Abs(response.Latitude) > 999) || (Math.Abs(response.Longitude) > 999))
