@@ -478,8 +478,8 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
 
             // A box 1 degree square centred on the point, e.g. (-41.3, 174.8) gives SW (-41.8,
             // 174.3) and NE (-40.8, 175.3). There is no clamping at the poles or the antimeridian.
-            GeoCoordinate swPoint = new GeoCoordinate(latitude - 0.5, longitude - 0.5);
-            GeoCoordinate nePoint = new GeoCoordinate(latitude + 0.5, longitude + 0.5);
+            GeoCoordinate swPoint = new GeoCoordinate(latitude - StandardLatLngBounds.LatDeviationForBounds, longitude - StandardLatLngBounds.LngDeviationForBounds);
+            GeoCoordinate nePoint = new GeoCoordinate(latitude + StandardLatLngBounds.LatDeviationForBounds, longitude + StandardLatLngBounds.LngDeviationForBounds);
             return new LatLngBounds(swPoint, nePoint);
 
         }

@@ -167,8 +167,8 @@ namespace Selvavan.Antenno.Mobile.Shared.Managers
             }
             // Builds a box of half a degree on each side of the point, e.g. lat -41.3, lng 174.8
             // gives -41.8..-40.8 and 174.3..175.3.
-            return new LatLngBounds(new GeoCoordinate(lat.Value - .5, lng.Value - .5), new GeoCoordinate(
-                                        lat.Value + .5, lng.Value + .5));
+            return new LatLngBounds(new GeoCoordinate(lat.Value - StandardLatLngBounds.LatDeviationForBounds, lng.Value - StandardLatLngBounds.LngDeviationForBounds), new GeoCoordinate(
+                                        lat.Value + StandardLatLngBounds.LatDeviationForBounds, lng.Value + StandardLatLngBounds.LngDeviationForBounds));
         }
 
         public async Task<int> InsertOrUpdateIssueReport(IIssueReport issueReport)

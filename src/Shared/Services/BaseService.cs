@@ -10,6 +10,7 @@ using Selvavan.Antenno.Mobile.Shared.Interfaces.Domain.Models;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Services;
 using Selvavan.Antenno.Mobile.Shared.Types;
+using Selvavan.Antenno.Mobile.Shared.Utilities;
 using comhub.Shared.Domain.Exceptions;
 using Newtonsoft.Json;
 
@@ -115,13 +116,13 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
         {
             // The timeout here is 600 times the 5000 default, because stream uploads such as
             // photos take far longer than JSON calls.
-            var response = await DoWebRequest(uri, method, contentType, postDataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: skipServerToken, requestTimeout: 3000000);
+            var response = await DoWebRequest(uri, method, contentType, postDataStream: postDataStream, parameters: parameters, headers: headers, skipServerToken: skipServerToken, requestTimeout: CommonConstants.WebApi.ApiManagement.FileUploadTimeout);
 
             return response;
         }
 
         private async Task<string> DoWebRequest(string uri, string method, string contentType, string postData = null, 
-            Stream postDataStream = null, Dictionary<string, string> parameters = null, Dictionary<string, string> headers = null, bool skipServerToken = false, int requestTimeout = 5000)
+            Stream postDataStream = null, Dictionary<string, string> parameters = null, Dictionary<string, string> headers = null, bool skipServerToken = false, int requestTimeout = CommonConstants.WebApi.ApiManagement.DefaultTimeout)
         {
             try
             {

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.IO;
 using comhub.Shared.Domain.Exceptions;
 using Selvavan.Antenno.Mobile.Shared.Interfaces.Managers;
+using Selvavan.Antenno.Mobile.Shared.Utilities;
 using Selvavan.Antenno.Mobile.Shared.Constants;
 
 namespace Selvavan.Antenno.Mobile.Shared.Services
@@ -24,7 +25,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Services
         /// Sends one blocking web request and returns the response body, or null when the body is
         /// empty.
         /// </summary>
-        public async Task<string> SendRequest(string uri, string method, string contentType, string serializedData = null, Stream dataStream = null, Dictionary<string, string> parameters = null, Dictionary<string, string> headers = null, bool skipServerToken = false, int requestTimeout = 5000)
+        public async Task<string> SendRequest(string uri, string method, string contentType, string serializedData = null, Stream dataStream = null, Dictionary<string, string> parameters = null, Dictionary<string, string> headers = null, bool skipServerToken = false, int requestTimeout = CommonConstants.WebApi.ApiManagement.DefaultTimeout)
         {
             // Append query parameters
             String strParameters = "?";

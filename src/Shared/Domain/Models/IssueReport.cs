@@ -126,7 +126,7 @@ namespace Selvavan.Antenno.Mobile.Shared.Domain.Models
         public string AddressText { get; set; }
 
         // Used to show address at user location primary or secondary when location distance to address is far.
-        public string AddressTextByLocationDistance => LocationDistance > 20 ? CommonConstants.Messages.ReportLocation_AddressPlaceHolder_MapLocation_WithoutBrackets : StringHelpers.AddressTextWithoutCountry(AddressText);
+        public string AddressTextByLocationDistance => LocationDistance > CommonConstants.Validations.ReportClearAddress_MaxDistance ? CommonConstants.Messages.ReportLocation_AddressPlaceHolder_MapLocation_WithoutBrackets : StringHelpers.AddressTextWithoutCountry(AddressText);
 
         // AddressLat, AddressLng based on App computed geocode lat lng.
         // Address at user location / address when distance to location far.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using Selvavan.Antenno.Mobile.Shared.Utilities;
 
 namespace Selvavan.Antenno.Mobile.Shared.Interfaces.Services;
 
@@ -12,5 +13,5 @@ public interface IHttpService
     /// </summary>
     Task<string> SendRequest(string uri, string method, string contentType, string serializedData = null, 
         Stream dataStream = null, Dictionary<string, string> parameters = null,
-        Dictionary<string, string> headers = null, bool skipServerToken = false, int requestTimeout = 5000);
+        Dictionary<string, string> headers = null, bool skipServerToken = false, int requestTimeout = CommonConstants.WebApi.ApiManagement.DefaultTimeout);
 }
